@@ -1,0 +1,24 @@
+using Microsoft.Maui.ApplicationModel;
+using Microsoft.Maui.Controls;
+using BrileNix.Services;
+
+namespace BrileNix.Pages
+{
+    public partial class PorocilaPage : PosContentPage
+    {
+        private sealed record ArticleReportRow(
+            int ArtikelID,
+            string Naziv,
+            decimal Kolicina,
+            decimal Promet,
+            decimal Cena);
+
+        private sealed record ZalogaReportRow(
+            int ArtikelID,
+            string ArtikelNaziv,
+            string EAN,
+            decimal KolicinaNaZalogi,
+            decimal MinZaloga,
+            string Status);
+    }
+}

@@ -1,0 +1,12 @@
+using LorlaNex.Models.LocalCache;
+using LorlaNex.Models.LocalDB;
+
+namespace LorlaNex.Services;
+
+public interface IAuthService
+{
+    Task<AuthResult> LoginAsync(string email, string password, int? poslovalnicaId, int? blagajnaId);
+    Task<bool> IsLoggedInAsync();
+    Task LogoutAsync();
+    Task<SessionInfo?> GetCurrentSessionAsync();
+}

@@ -1,0 +1,30 @@
+using LorlaNex.Models.LocalCache;
+
+namespace LorlaNex.Services
+{
+    /// <summary>
+    /// Service za tiskanje naroÄil in artiklov na kuhinjske tiskalnike
+    /// </summary>
+    public interface IPrintService
+    {
+        /// <summary>
+        /// Natisne celotno naroÄilo za pripravo
+        /// </summary>
+        Task<PrintResult> PrintNarociloAsync(NarociloLokalno narocilo, List<NarociloPostavkaLokalno> postavke);
+        
+        /// <summary>
+        /// Natisne posamezen artikel (za dodajanje na obstojeÄe naroÄilo)
+        /// </summary>
+        Task<PrintResult> PrintNovArtikelAsync(string miza, string delavec, string artikelNaziv, decimal kolicina, int artikelId, int proizvodnoMestoId = 0);
+        
+        /// <summary>
+        /// Natisne storno artikel
+        /// </summary>
+        Task<PrintResult> PrintStornoArtikelAsync(string miza, string delavec, string artikelNaziv, decimal kolicina, int artikelId, int proizvodnoMestoId = 0);
+        
+        /// <summary>
+        /// Natisne spremembo kolicine
+        /// </summary>
+        Task<PrintResult> PrintSpremembaKolicineAsync(string miza, string delavec, string artikelNaziv, decimal kolicina, bool jePovecanje, int artikelId, int proizvodnoMestoId = 0);
+    }
+}
