@@ -858,3 +858,218 @@ public class OpombaPredloga
     public int VrstniRed { get; set; } = 0; // Order of display
     public bool Aktivno { get; set; } = true;
 }
+
+/// <summary>
+/// Zaključek blagajne (Z-poročilo) - lokalno, čaka na sinhronizacijo
+/// </summary>
+[Table("ZakljuckiBlagajneLokalno")]
+public class ZakljucekBlagajneLokalno
+{
+    [PrimaryKey, AutoIncrement]
+    public int LocalID { get; set; }
+
+    public int? ZakljucekID { get; set; } // Server ID po sinhronizaciji
+
+    public int RacunID { get; set; }
+    public int PoslovalnicaID { get; set; }
+    public int BlagajnaID { get; set; }
+    public int UporabnikID { get; set; }
+
+    public int ZaporednaStevilka { get; set; }
+    public DateTime DatumZakljucka { get; set; }
+
+    public string? RacunOd { get; set; }
+    public string? RacunDo { get; set; }
+    public int? RacunOdID { get; set; }
+    public int? RacunDoID { get; set; }
+
+    public decimal SkupniPrometBruto { get; set; }
+    public decimal SkupniPrometNeto { get; set; }
+    public decimal SkupniDDV { get; set; }
+    public decimal SkupniPopust { get; set; }
+    public decimal? ZacetnoStanjeGotovine { get; set; }
+    public decimal? KoncnoStanjeGotovine { get; set; }
+
+    public int SteviloRacunov { get; set; }
+    public int SteviloStornacij { get; set; }
+
+    public string? Status { get; set; }
+    public string? Opomba { get; set; }
+
+    public bool JeSinhronizirano { get; set; }
+    public bool JeAvtomatsko { get; set; }
+    public DateTime DatumKreiranja { get; set; } = DateTime.Now;
+}
+
+/// <summary>
+/// DDV specifikacija zaključka
+/// </summary>
+[Table("ZakljuckiDDVSpecLokalno")]
+public class ZakljucekDDVSpecLokalno
+{
+    [PrimaryKey, AutoIncrement]
+    public int LocalID { get; set; }
+
+    [Indexed]
+    public int ZakljucekLocalID { get; set; }
+
+    public decimal Osnova22 { get; set; }
+    public decimal DDV22 { get; set; }
+    public decimal Skupaj22 { get; set; }
+    public decimal Osnova95 { get; set; }
+    public decimal DDV95 { get; set; }
+    public decimal Skupaj95 { get; set; }
+    public decimal SkupajOsnova { get; set; }
+    public decimal SkupajDDV { get; set; }
+    public decimal SkupajBruto { get; set; }
+}
+
+/// <summary>
+/// Promet po načinih plačila v zaključku
+/// </summary>
+[Table("ZakljuckiNaciniPlacilLokalno")]
+public class ZakljucekNaciniPlacilLokalno
+{
+    [PrimaryKey, AutoIncrement]
+    public int LocalID { get; set; }
+
+    [Indexed]
+    public int ZakljucekLocalID { get; set; }
+
+    public int NacinPlacilaID { get; set; }
+    public string? NazivNacinaPlacila { get; set; }
+    public decimal PrometBruto { get; set; }
+    public decimal PrometNeto { get; set; }
+    public decimal DDV { get; set; }
+    public decimal Osnova22 { get; set; }
+    public decimal DDV22 { get; set; }
+    public decimal Osnova95 { get; set; }
+    public decimal DDV95 { get; set; }
+    public int SteviloTransakcij { get; set; }
+}
+
+/// <summary>
+/// Promet po natakarjih v zaključku
+/// </summary>
+[Table("ZakljuckiNatakarjiLokalno")]
+public class ZakljucekNatakarjiLokalno
+{
+    [PrimaryKey, AutoIncrement]
+    public int LocalID { get; set; }
+
+    [Indexed]
+    public int ZakljucekLocalID { get; set; }
+
+    public int UporabnikID { get; set; }
+    public string ImeNatakarja { get; set; } = null!;
+    public decimal PrometBruto { get; set; }
+    public decimal PrometNeto { get; set; }
+    public decimal DDV { get; set; }
+    public decimal Osnova22 { get; set; }
+    public decimal DDV22 { get; set; }
+    public decimal Osnova95 { get; set; }
+    public decimal DDV95 { get; set; }
+    public decimal PovprecniRacun { get; set; }
+    public int SteviloRacunov { get; set; }
+}
+
+/// <summary>
+/// Skladišče cached v lokalni bazi
+/// </summary>
+[Table("SkladiscaCache")]
+public class SkladisceCache
+{
+    [PrimaryKey]
+    public int SkladisceID { get; set; }
+    public string? Sifra { get; set; }
+    public string? Naziv { get; set; }
+    public string? TipSkladisca { get; set; }
+    public DateTime DatumSinhronizacije { get; set; }
+}
+
+/// <summary>
+/// Enota mere cached v lokalni bazi
+/// </summary>
+[Table("EnoteMereCache")]
+public class EnotaMereCache
+{
+    [PrimaryKey]
+    public int EnotaMereID { get; set; }
+    public string? Oznaka { get; set; }
+    public string? Naziv { get; set; }
+    public DateTime DatumSinhronizacije { get; set; }
+}
+
+/// <summary>
+/// Nabavna skupina artiklov cached v lokalni bazi
+/// </summary>
+[Table("SkupineNabavneCache")]
+public class SkupinaNabavnaCache
+{
+    [PrimaryKey]
+    public int SkupinaID { get; set; }
+    public string? Sifra { get; set; }
+    public string? Naziv { get; set; }
+    public string? Opis { get; set; }
+    public int? ParentID { get; set; }
+    public bool Aktivno { get; set; }
+    public DateTime DatumSinhronizacije { get; set; }
+}
+
+/// <summary>
+/// Cenovna skupina cached v lokalni bazi
+/// </summary>
+[Table("CenovneSkupineCache")]
+public class CenovnaSkupinaCache
+{
+    [PrimaryKey]
+    public int CenovnaSkupinaID { get; set; }
+    public int? PoslovalnicaID { get; set; }
+    public string? Sifra { get; set; }
+    public string? Naziv { get; set; }
+    public decimal Popust { get; set; }
+    public bool JePOS { get; set; }
+    public DateTime DatumSinhronizacije { get; set; }
+}
+
+/// <summary>
+/// Dobavitelj cached v lokalni bazi
+/// </summary>
+[Table("DobaviteljiCache")]
+public class DobaviteljCache
+{
+    [PrimaryKey]
+    public int DobaviteljID { get; set; }
+    public string? Sifra { get; set; }
+    public string? Naziv { get; set; }
+    public DateTime DatumSinhronizacije { get; set; }
+}
+
+/// <summary>
+/// Uporabnik cached v lokalni bazi
+/// </summary>
+[Table("UporabnikiCache")]
+public class UporabnikCache
+{
+    [PrimaryKey]
+    public int UporabnikID { get; set; }
+    public string? Ime { get; set; }
+    public string? Priimek { get; set; }
+    public string? Email { get; set; }
+    public string? Vloga { get; set; }
+    public DateTime DatumSinhronizacije { get; set; }
+}
+
+/// <summary>
+/// Poslovalnica cached v lokalni bazi
+/// </summary>
+[Table("PoslovalniceCache")]
+public class PoslovalnicaCache
+{
+    [PrimaryKey]
+    public int PoslovalnicaID { get; set; }
+    public string? SifraPoslovalnice { get; set; }
+    public string? Naziv { get; set; }
+    public bool Aktivno { get; set; }
+    public DateTime DatumSinhronizacije { get; set; }
+}

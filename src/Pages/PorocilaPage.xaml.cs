@@ -1,6 +1,5 @@
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.Controls;
-using BrileNix.Services;
 
 namespace BrileNix.Pages
 {

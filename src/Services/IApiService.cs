@@ -1,6 +1,5 @@
 using System.Text.Json;
 using LorlaNex.Models.LocalCache;
-using LorlaNex.Models.LocalDB;
 
 namespace LorlaNex.Services;
 
@@ -16,7 +15,7 @@ public interface IApiService
     void SetAuthToken(string token);
     
     // Avtentifikacija
-    Task<ApiResponse<LoginResponse>> LoginAsync(string email, string password, int? poslovalnicaId);
+    Task<ApiResponse<LoginResponse>> LoginAsync(string email, string password, int? poslovalnicaId = null);
     Task<ApiResponse<RegisterResponse>> RegisterAsync(RegisterRequest request);
     Task<ApiResponse<TokenRefreshResponse>> RefreshTokenAsync(string refreshToken);
     Task<ApiResponse<UporabnikInfo>> GetCurrentUserAsync();
@@ -32,7 +31,7 @@ public interface IApiService
 
     // Blagajne
     Task<ApiResponse<List<BlagajnaDTO>>> GetBlagajneByPoslovalnicaAsync(int poslovalnicaId);
-    Task<ApiResponse<BlagajnaDTO>> CreateBlagajnaAsync(Models.Entities.CreateBlagajnaDto blagajna);
+    Task<ApiResponse<BlagajnaDTO>> CreateBlagajnaAsync(CreateBlagajnaDto blagajna);
     Task<ApiResponse<object>> OdpriBlagajnoAsync(int blagajnaId, decimal zacetnoStanje);
     Task<ApiResponse<object>> ZakljuciBlagajnoAsync(int blagajnaId, decimal koncnoStanje);
 

@@ -1,5 +1,4 @@
 using LorlaNex.Models.LocalCache;
-using LorlaNex.Models.LocalDB;
 
 namespace LorlaNex.Services;
 

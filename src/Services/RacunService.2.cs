@@ -302,7 +302,7 @@ namespace LorlaNex.Services
                 if (!string.IsNullOrWhiteSpace(data.ZOI)) doc.Line($"ZOI: {data.ZOI}");
                 doc.Line($"EOR: {(!string.IsNullOrWhiteSpace(data.EOR) ? data.EOR : ReceiptText(lang, "WaitFurs"))}");
                 if (!string.IsNullOrWhiteSpace(data.QRVsebina))
-                    doc.QrCode(data.QRVsebina, opts.PaperWidth == Models.PaperWidth.Narrow ? (byte)3 : (byte)5);
+                    doc.QrCode(data.QRVsebina, opts.PaperWidth == EscPosPaperWidth.Mm58 ? (byte)3 : (byte)5);
                 if (!string.IsNullOrWhiteSpace(data.FursStatus) && string.IsNullOrWhiteSpace(data.EOR)) doc.Line($"FURS: {data.FursStatus}");
             }
 

@@ -1,4 +1,3 @@
-using LorlaNex.Data.Models;
 
 namespace LorlaNex.Services;
 

@@ -1,5 +1,4 @@
 using Microsoft.Maui.Controls;
-using BrileNix.Classes;
 
 namespace BrileNix.Pages;
 

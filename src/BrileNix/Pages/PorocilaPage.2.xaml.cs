@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using BrileNix.Services;
 using Microsoft.Extensions.DependencyInjection;
 using SQLite;
 using Microsoft.Maui.Controls.Shapes;

@@ -1,6 +1,5 @@
 using LorlaNex.Models.LocalCache;
 using LorlaNex.Services;
-using LorlaNex.Resources.I18N;
 using MauiColor = Microsoft.Maui.Graphics.Color;
 
 namespace BrileNix.Pages;

@@ -4,12 +4,7 @@ using System.Linq;
 using System.Net.Http;
 using System.Text;
 using ESCPOS_NET.Emitters;
-using ESCPOS_NET.Emitters.BaseCommandValues;
-using ESCPOS_NET.Utilities;
-using LorlaNex.DataManagers;
-using LorlaNex.Helpers;
 using LorlaNex.Models;
-using LorlaNex.Templates;
 
 namespace LorlaNex.Services;
 

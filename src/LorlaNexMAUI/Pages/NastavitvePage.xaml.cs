@@ -1,6 +1,5 @@
 using Microsoft.Maui.Controls;
 using LorlaNex.Models.LocalCache;
-using BrileNix.Services;
 using LorlaNex.Services;
 using System.Runtime.CompilerServices;
 

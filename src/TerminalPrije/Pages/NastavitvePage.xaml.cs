@@ -1,8 +1,6 @@
 using Microsoft.Maui.Controls;
 using LorlaNex.Services;
 using LorlaNex;
-using LorlaNex.Data;
-using LorlaNex.Models.Db;
 using System;
 using System.Linq;
 using System.Net.Sockets;

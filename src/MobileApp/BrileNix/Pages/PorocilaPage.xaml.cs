@@ -1,7 +1,6 @@
 using LorlaNex.Models;
 using LorlaNex.Models.LocalCache;
 using LorlaNex.Services;
-using BrileNix.Helpers;
 
 namespace BrileNix.Pages;
 

@@ -1,7 +1,5 @@
-using LorlaNex.Helpers;
 using LorlaNex.Models;
 using LorlaNex.Models.LocalCache;
-using LorlaNex.Models.Dto;
 using LorlaNex.Services;
 
 namespace BrileNix.Pages;

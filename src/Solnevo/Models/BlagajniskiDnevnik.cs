@@ -1,0 +1,11 @@
+using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
+
+namespace Solnevo.Models;
+
+[Table("BlagajniskiDnevniki")]
+public class BlagajniskiDnevnik
+{
+    [Key]
+    public int BlagajniskiDnevnikID { get; set; }
+}
