@@ -13,7 +13,7 @@ public sealed class LoginPage : ContentPage
     private readonly IApiService _apiService;
     private readonly ISyncService _syncService;
     private readonly IServiceProvider _services;
-    private const string DefaultApiUrl = "https://api.backoffice.example";
+    private static readonly string DefaultApiUrl = Environment.GetEnvironmentVariable("EPOSTERMINAL_API_URL") ?? "https://api.backoffice.example";
 
     private readonly Entry _emailEntry;
     private readonly Entry _passwordEntry;

@@ -156,6 +156,8 @@ namespace LorlaNex.Services
         public string? Email { get; set; }
         [JsonProperty("privzetiPopust")]
         public decimal PrivzetiPopust { get; set; }
+        [JsonProperty("cenovnaSkupinaID")]
+        public int? CenovnaSkupinaID { get; set; }
     }
 
     /// <summary>Telo za kreiranje stranke</summary>
