@@ -65,4 +65,24 @@ public class EscPosDocumentTests
         Assert.EndsWith("12,00", lines[0]);
         Assert.Equal(Bytes(0x1D, 0x56, 0x00), text[^3..]);
     }
+
+    [Theory]
+    [InlineData(null, null, null, 32, 32, "sl")]          // privzeto 58mm, jezik sl
+    [InlineData("80mm", null, null, 48, 48, "mk")]        // naročila kot račun, jezik iz "Jezik"
+    [InlineData("80mm", "58mm", "sq", 48, 32, "sq")]      // NarociloPaperWidth za naročila, "Language" pred "Jezik"
+    public async Task PrintOptions_ComeFromSettings(string? racun, string? narocilo, string? language, int racunCols, int narociloCols, string jezik)
+    {
+        using var data = new TempDataFolder();
+        if (racun != null) await data.Db.SaveNastavitevAsync("RacunPaperWidth", racun);
+        if (narocilo != null) await data.Db.SaveNastavitevAsync("NarociloPaperWidth", narocilo);
+        if (language != null) await data.Db.SaveNastavitevAsync("Language", language);
+        if (racun != null) { await data.Db.SaveNastavitevAsync("Jezik", "mk"); await data.Db.SaveNastavitevAsync("PrintCodePage", "CP1251"); }
+
+        var zaRacun = await EscPosPrintOptions.ForReceiptAsync(data.Db);
+        var zaNarocilo = await EscPosPrintOptions.ForOrderAsync(data.Db);
+
+        Assert.Equal((racunCols, narociloCols), (zaRacun.Columns, zaNarocilo.Columns));
+        Assert.Equal((jezik, jezik), (zaRacun.Language, zaNarocilo.Language));
+        Assert.Equal(racun != null ? "CP1251" : "Auto", zaNarocilo.CodePage);
+    }
 }
