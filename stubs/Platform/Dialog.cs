@@ -24,6 +24,8 @@ public sealed class Dialog
     /// <summary>Dialogs waiting for an answer, oldest first.</summary>
     public static IReadOnlyList<Dialog> Open { get { lock (OpenDialogs) return OpenDialogs.ToList(); } }
 
+    internal static void Reset() { lock (OpenDialogs) OpenDialogs.Clear(); }
+
     /// <summary>Every dialog shown so far (title and message), for the host's log.</summary>
     public static event Action<Dialog>? Shown;
 

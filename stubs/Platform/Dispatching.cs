@@ -25,7 +25,10 @@ namespace Microsoft.Maui.Dispatching
 
     public sealed class UiLoop : IDispatcher
     {
-        public static UiLoop Current { get; } = new();
+        public static UiLoop Current { get; private set; } = new();
+
+        /// <summary>A new app gets a new UI thread: work and timers of an earlier app are dropped.</summary>
+        internal static void Reset() => Current = new UiLoop();
 
         private readonly BlockingCollection<Action> _queue = new();
         private readonly List<Timer> _timers = new();

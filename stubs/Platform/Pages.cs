@@ -268,7 +268,12 @@ namespace Microsoft.Maui.Controls
         private readonly List<Window> _windows = new();
         private Page? _mainPage;
 
-        public Application() { Current = this; }
+        public Application()
+        {
+            Current = this;
+            Dispatching.UiLoop.Reset();
+            Dialog.Reset();
+        }
 
         public static Application? Current { get; set; }
         public IReadOnlyList<Window> Windows => _windows;
