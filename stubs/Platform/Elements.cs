@@ -90,6 +90,16 @@ namespace Microsoft.Maui.Controls
         {
             if (child is Element e) e.Parent = this;
         }
+
+        /// <summary>The x:Name scope the XAML loader gives the root of a page or template.</summary>
+        internal Dictionary<string, object>? NameScope;
+
+        public object? FindByName(string name)
+        {
+            for (var e = this; e != null; e = e.Parent)
+                if (e.NameScope != null) return e.NameScope.GetValueOrDefault(name);
+            return null;
+        }
     }
 
     public class MauiContext : IMauiContext
@@ -253,6 +263,7 @@ namespace Microsoft.Maui.Controls
     public abstract class Brush
     {
         public static implicit operator Brush(Color color) => new SolidColorBrush(color);
+        public static SolidColorBrush Black => new(Colors.Black);
     }
 
     public class SolidColorBrush : Brush

@@ -218,9 +218,9 @@ namespace Microsoft.Maui.Controls
     public static class BindableLayout
     {
         public static readonly BindableProperty ItemsSourceProperty = BindableProperty.CreateAttached("ItemsSource", typeof(IEnumerable), typeof(BindableLayout), null,
-            propertyChanged: (b, _, _) => Refresh((Layout)b));
+            propertyChanged: (b, _, _) => { if (b is Layout l) Refresh(l); });
         public static readonly BindableProperty ItemTemplateProperty = BindableProperty.CreateAttached("ItemTemplate", typeof(DataTemplate), typeof(BindableLayout), null,
-            propertyChanged: (b, _, _) => Refresh((Layout)b));
+            propertyChanged: (b, _, _) => { if (b is Layout l) Refresh(l); });
 
         public static void SetItemsSource(BindableObject b, IEnumerable? value) => b.SetValue(ItemsSourceProperty, value);
         public static IEnumerable? GetItemsSource(BindableObject b) => (IEnumerable?)b.GetValue(ItemsSourceProperty);
