@@ -25,7 +25,7 @@ public partial class MenuConvertedPage : PosContentPage
     private async void Logout_Click(object sender, EventArgs e) => await Navigation.PopToRootAsync();
     private async void PosTerminal_Click(object sender, EventArgs e) => await Navigate<PosTerminalPage>();
     private async void ArhivRacunov_Click(object sender, EventArgs e) => await Navigate<ArhivRacunovPage>();
-    private async void Narocila_Click(object sender, EventArgs e) => await Navigate<KdsPage>();
+    private async void Narocila_Click(object sender, EventArgs e) => await Navigate<NarocilaPage>();
     private async void Porocila_Click(object sender, EventArgs e) => await Navigate<PorocilaPage>();
     private async void Nastavitve_Click(object sender, EventArgs e) => await Navigate<NastavitvePage>();
     private async void Zakljucek_Click(object sender, EventArgs e) => await Navigate<ZakljucekPage>();

@@ -296,7 +296,7 @@ namespace Microsoft.Maui.Controls
             var window = CreateWindow(null);
             window.Parent = this;
             _windows.Add(window);
-            window.Activate();
+            Dispatching.UiLoop.Current.Dispatch(window.Activate); // the page appears on the UI thread
             return window;
         }
     }

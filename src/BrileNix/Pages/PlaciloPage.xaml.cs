@@ -6,6 +6,8 @@ namespace BrileNix.Pages;
 
 public partial class PlaciloPage : PosContentPage
 {
+    private sealed record PlaciloRow(int NacinPlacilaID, string Naziv, decimal Znesek, string ReferencnaStevilka);
+
     private readonly ILocalDbService _localDb;
     private readonly IRacunService _racunService;
     private readonly IPrintService _printService;

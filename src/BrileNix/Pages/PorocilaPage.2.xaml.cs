@@ -41,6 +41,5 @@ namespace BrileNix.Pages
         private sealed record VatReportRow(string StopnjaText, decimal Osnova, decimal Ddv, decimal Skupaj);
         private sealed record WaiterReportRow(string Ime, decimal Promet, int Stevilo, decimal Povprecje);
         private sealed record GroupReportRow(string Naziv, decimal Kolicina, decimal Promet, decimal Delez);
-        private sealed record ArticleReportRow(int ArtikelID, string Naziv, decimal Kolicina, decimal Promet, decimal Cena);
     }
 }
