@@ -200,6 +200,12 @@ public sealed class LoginPage : ContentPage
                 Vloga = user.Vloga,
                 RacunID = user.RacunID,
                 NazivPodjetja = user.NazivPodjetja,
+                DavcnaStevilka = user.DavcnaStevilka,
+                NaslovPodjetja = user.Naslov,
+                PostaPodjetja = user.Posta,
+                KrajPodjetja = user.Kraj,
+                DrzavaPodjetja = user.Drzava,
+                TelefonPodjetja = user.Telefon,
                 DatumPrijave = DateTime.Now,
                 JeVeljavna = true
             };
