@@ -304,16 +304,25 @@ public class SyncService : ISyncService
             await _localDb.SaveNastavitevAsync("FursSlovenijaCertifikatVeljaDo", s.CertifikatVeljaDo?.ToString("o") ?? "", "FURS certifikat velja do");
             await _localDb.SaveNastavitevAsync("FursSlovenijaNaknadnoPotrjevanje", s.NaknadnoPotrjevanje.ToString(), "FURS naknadno potrjevanje");
 
-            // Številčenje računov po poslovalnici/blagajni (nadaljuje na strežniku zadnjo številko)
+            // Številčenje računov po poslovalnici/blagajni: nadaljuje zadnjo številko strežnika,
+            // a nikoli pod zadnjo lokalno izdano (računi, ki še niso na strežniku)
             if (poslovalnicaId.HasValue && blagajnaId.HasValue)
             {
-                var stevilcenje = await _apiService.GetStevilcenjeNastavitveAsync(poslovalnicaId, blagajnaId, DateTime.Now.Year);
+                var leto = DateTime.Now.Year;
+                var stevilcenje = await _apiService.GetStevilcenjeNastavitveAsync(poslovalnicaId, blagajnaId, leto);
                 var nastavitev = stevilcenje.Data?
                     .Where(x => x.Aktivno && x.PoslovalnicaID == poslovalnicaId.Value && (x.BlagajnaID == null || x.BlagajnaID == blagajnaId.Value))
                     .OrderByDescending(x => x.BlagajnaID.HasValue)
                     .FirstOrDefault();
                 if (stevilcenje.Success && nastavitev != null)
-                    await _localDb.NastaviStevilcenjeRacunaAsync(poslovalnicaId.Value, blagajnaId.Value, nastavitev.Leto, nastavitev.TrenutnaStevilka);
+                {
+                    var lokalna = (await _localDb.GetPosRacuniAsync(new DateTime(leto, 1, 1), new DateTime(leto + 1, 1, 1)))
+                        .Where(r => r.PoslovalnicaID == poslovalnicaId.Value && r.BlagajnaID == blagajnaId.Value)
+                        .Select(r => int.TryParse(r.StevilkaRacuna?.Split('-').Last(), out var n) ? n : 0)
+                        .DefaultIfEmpty(0).Max();
+                    await _localDb.NastaviStevilcenjeRacunaAsync(poslovalnicaId.Value, blagajnaId.Value, leto,
+                        Math.Max(nastavitev.TrenutnaStevilka, lokalna));
+                }
             }
 
             var (potrjeni, napake) = await PotrdiCakajoceRacuneAsync();
@@ -540,6 +549,7 @@ public class SyncService : ISyncService
                     Telefon = s.Telefon,
                     Email = s.Email,
                     PrivzetiPopust = s.PrivzetiPopust,
+                    CenovnaSkupinaID = s.CenovnaSkupinaID,
                     DatumSinhronizacije = zdaj
                 }).ToList());
                 result.StrankeCount = stranke.Count;
