@@ -540,6 +540,7 @@ public class SyncService : ISyncService
                     Telefon = s.Telefon,
                     Email = s.Email,
                     PrivzetiPopust = s.PrivzetiPopust,
+                    CenovnaSkupinaID = s.CenovnaSkupinaID,
                     DatumSinhronizacije = zdaj
                 }).ToList());
                 result.StrankeCount = stranke.Count;

@@ -160,7 +160,12 @@ namespace Microsoft.Maui.ApplicationModel
     {
         public static bool IsMainThread => !UiLoop.Current.IsDispatchRequired;
 
-        public static void BeginInvokeOnMainThread(Action action) => UiLoop.Current.Dispatch(action);
+        /// <summary>As in MAUI: runs the action at once when called on the main thread, otherwise posts it.</summary>
+        public static void BeginInvokeOnMainThread(Action action)
+        {
+            if (IsMainThread) action();
+            else UiLoop.Current.Dispatch(action);
+        }
 
         public static Task InvokeOnMainThreadAsync(Action action) =>
             InvokeOnMainThreadAsync(() => { action(); return Task.CompletedTask; });

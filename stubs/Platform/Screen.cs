@@ -149,7 +149,7 @@ public sealed class Screen
             _ => null
         };
         if (!string.IsNullOrWhiteSpace(own)) yield return own!;
-        if (e is View v && RowOf(v) is { } && e is not Button) yield return RowText(v);
+        if (e is View v && (RowOf(v) is { } || Tappable(v) != null) && e is not Button and not Label) yield return RowText(v);
     }
 
     private static TapGestureRecognizer? Tappable(Element? e) => (e as View)?.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault();

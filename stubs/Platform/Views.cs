@@ -54,7 +54,8 @@ namespace Microsoft.Maui.Controls
         public LineBreakMode LineBreakMode { get; set; }
         public ImageSource? ImageSource { get; set; }
         public ICommand? Command { get; set; }
-        public object? CommandParameter { get; set; }
+        public static readonly BindableProperty CommandParameterProperty = BindableProperty.Create(nameof(CommandParameter), typeof(object), typeof(Button), null);
+        public object? CommandParameter { get => GetValue(CommandParameterProperty); set => SetValue(CommandParameterProperty, value); }
         public event EventHandler? Clicked;
         public event EventHandler? Pressed;
         public event EventHandler? Released;

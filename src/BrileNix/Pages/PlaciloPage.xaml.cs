@@ -331,6 +331,7 @@ public partial class PlaciloPage : PosContentPage
         await _localDb.DeleteNastavitevAsync("CurrentNarociloID");
         await _localDb.DeleteNastavitevAsync("CurrentStrankaID");
         await _localDb.DeleteNastavitevAsync("CurrentStrankaNaziv");
+        await _localDb.DeleteNastavitevAsync("CurrentCenovnaSkupinaID");
 
         var poruka = $"Račun {result.StevilkaRacuna} je zaključen in natisnjen.";
         if (!string.IsNullOrWhiteSpace(syncOpozorilo))

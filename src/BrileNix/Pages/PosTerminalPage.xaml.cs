@@ -50,6 +50,8 @@ public partial class PosTerminalPage : PosContentPage
         base.OnAppearing();
         if (_dataLoaded)
         {
+            DelavecText.Text = $"{L("Delavec")}: {_delavecIme}";
+            MizaText.Text = $"{L("Miza")}: {_mizaOznaka}";
             RenderCart();
             return;
         }

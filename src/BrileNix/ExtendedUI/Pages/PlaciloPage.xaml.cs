@@ -2,6 +2,7 @@ using Microsoft.Maui;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Shapes;
 using Microsoft.Maui.Graphics;
+using LorlaNex.Models.LocalCache;
 
 namespace BrileNix.Pages;
 
@@ -222,7 +223,8 @@ public partial class PlaciloPage : PosContentPage
         NaciniPlacilList = new CollectionView
         {
             SelectionMode = SelectionMode.Single,
-            HeightRequest = 260
+            HeightRequest = 260,
+            ItemTemplate = new DataTemplate(() => CreateBoundLabel(nameof(NacinPlacilaCache.Naziv), TitleColor, 18))
         };
 
         DodajPlaciloBtn = new Button
@@ -285,7 +287,8 @@ public partial class PlaciloPage : PosContentPage
         PlacilaList = new CollectionView
         {
             HeightRequest = 260,
-            EmptyView = CreateCard(SoftBackground, SoftStroke, 18, emptyStack)
+            EmptyView = CreateCard(SoftBackground, SoftStroke, 18, emptyStack),
+            ItemTemplate = new DataTemplate(BuildPlaciloRow)
         };
 
         var grid = new Grid
@@ -399,6 +402,26 @@ public partial class PlaciloPage : PosContentPage
         FontSize = fontSize,
         FontAttributes = FontAttributes.Bold
     };
+
+    private static Label CreateBoundLabel(string path, Color color, double fontSize, string? format = null)
+    {
+        var label = new Label { TextColor = color, FontSize = fontSize, FontAttributes = FontAttributes.Bold, Padding = new Thickness(10, 8) };
+        label.SetBinding(Label.TextProperty, new Binding(path, stringFormat: format));
+        return label;
+    }
+
+    private View BuildPlaciloRow()
+    {
+        var removeBtn = new Button { Text = "✕", WidthRequest = 44, HeightRequest = 40, Padding = new Thickness(0), BackgroundColor = SoftBackground, TextColor = Color.FromArgb("#DC2626") };
+        removeBtn.SetBinding(Button.CommandParameterProperty, new Binding(nameof(PlaciloRow.NacinPlacilaID)));
+        removeBtn.Clicked += OdstraniPlacilo_Click;
+
+        var grid = new Grid { ColumnDefinitions = { new ColumnDefinition(GridLength.Star), new ColumnDefinition(GridLength.Auto), new ColumnDefinition(GridLength.Auto) } };
+        grid.Add(CreateBoundLabel(nameof(PlaciloRow.Naziv), TitleColor, 16), 0, 0);
+        grid.Add(CreateBoundLabel(nameof(PlaciloRow.Znesek), Color.FromArgb("#15803D"), 16, "{0:F2} EUR"), 1, 0);
+        grid.Add(removeBtn, 2, 0);
+        return grid;
+    }
 
     private static Border CreateSummaryRow(string caption, Color captionColor, Label valueLabel, Color background, Color stroke)
     {
