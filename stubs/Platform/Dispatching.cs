@@ -172,6 +172,7 @@ namespace Microsoft.Maui.ApplicationModel
 
         public static Task InvokeOnMainThreadAsync(Func<Task> action)
         {
+            if (IsMainThread) return action();
             var tcs = new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously);
             UiLoop.Current.Dispatch(async () =>
             {

@@ -227,18 +227,20 @@ namespace Microsoft.Maui.Controls
         public static void SetItemTemplate(BindableObject b, DataTemplate? value) => b.SetValue(ItemTemplateProperty, value);
         public static DataTemplate? GetItemTemplate(BindableObject b) => (DataTemplate?)b.GetValue(ItemTemplateProperty);
 
-        private static readonly System.Runtime.CompilerServices.ConditionalWeakTable<Layout, NotifyCollectionChangedEventHandler> Handlers = new();
+        private sealed class Subscription { public INotifyCollectionChanged? Source; public NotifyCollectionChangedEventHandler? Handler; }
+        private static readonly System.Runtime.CompilerServices.ConditionalWeakTable<Layout, Subscription> Subscriptions = new();
 
         private static void Refresh(Layout layout)
         {
             var items = GetItemsSource(layout);
             var template = GetItemTemplate(layout);
-            if (Handlers.TryGetValue(layout, out var old)) { Handlers.Remove(layout); }
-            if (items is INotifyCollectionChanged incc)
+            var sub = Subscriptions.GetOrCreateValue(layout);
+            if (!ReferenceEquals(sub.Source, items))
             {
-                NotifyCollectionChangedEventHandler h = (_, _) => Refresh(layout);
-                incc.CollectionChanged -= h;
-                if (!Handlers.TryGetValue(layout, out _)) { Handlers.Add(layout, h); incc.CollectionChanged += h; }
+                if (sub.Source != null) sub.Source.CollectionChanged -= sub.Handler;
+                sub.Source = items as INotifyCollectionChanged;
+                sub.Handler ??= (_, _) => Refresh(layout);
+                if (sub.Source != null) sub.Source.CollectionChanged += sub.Handler;
             }
             layout.Clear();
             if (items == null) return;
