@@ -1,6 +1,5 @@
 // ZAČASNO: nadomestki strani, ki jih dopolnjujeta naslednja koraka (nastavitve, poročila, naročila).
 namespace BrileNix.Pages;
 
-public class NastavitvePage : PosContentPage { }
 public class PorocilaPage : PosContentPage { }
 public class NarocilaPage : PosContentPage { }

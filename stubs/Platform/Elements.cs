@@ -30,6 +30,7 @@ namespace Microsoft.Maui
         public double Top { get; }
         public double Right { get; }
         public double Bottom { get; }
+        public double HorizontalThickness => Left + Right;
         public static Thickness Zero => new(0);
         public static implicit operator Thickness(double uniform) => new(uniform);
         public static Thickness Parse(string s)

@@ -30,7 +30,7 @@ public partial class NastavitvePage : PosContentPage
             Language = language
         })
             .Begin()
-            .CenterLine("ePOSTerminal", bold: true, doubleHeight: true)
+            .CenterLine("ePOSTerminal", bold: true, doubleSize: true)
             .Separator('-')
             .Line($"Test tiska: {DateTime.Now:dd.MM.yyyy HH:mm:ss}")
             .Line("Povezava: " + tip)

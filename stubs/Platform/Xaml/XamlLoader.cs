@@ -2,7 +2,7 @@
 // controls from its XAML (embedded by Platform.targets under "<x:Class>.xaml") by reflection: elements,
 // attributes with XAML type conversion, property elements, content properties, attached properties,
 // markup extensions (Binding, StaticResource, x:Static, x:Reference, x:Type, x:Null, RelativeSource),
-// styles, data templates and event handlers by method name on the root object.
+// x:Array, styles, data templates and event handlers by method name on the root object.
 using System.Collections;
 using System.ComponentModel;
 using System.Globalization;
@@ -77,6 +77,7 @@ namespace Microsoft.Maui.Controls.Xaml
             var type = ResolveType(e.Name, e);
             if (type == typeof(DataTemplate)) return CreateTemplate(e, up);
             if (type == typeof(Setter)) return CreateSetter(e, up);
+            if (type == typeof(Array)) return CreateArray(e, up);
             if (type == typeof(string) || !e.HasElements && !string.IsNullOrWhiteSpace(e.Value) && TextProperty(type) == null)
                 return ConvertText(e.Value.Trim(), type, null, e); // <x:String>, <x:Double>, <Color> ...
             object obj;
@@ -190,6 +191,17 @@ namespace Microsoft.Maui.Controls.Xaml
                     return view;
                 }
             };
+        }
+
+        /// <summary>&lt;x:Array Type="{x:Type x:String}"&gt; with its items: an array of that type.</summary>
+        private Array CreateArray(XElement e, Chain? up)
+        {
+            var text = Attr(e, "Type") ?? throw new XamlParseException("x:Array needs a Type.", e);
+            var type = IsMarkup(text) ? (Type)ProvideValue(text, e, up)! : ResolveTypeName(text, e);
+            var items = e.Elements().Select(c => Create(c, up)).ToArray();
+            var array = Array.CreateInstance(type, items.Length);
+            for (var i = 0; i < items.Length; i++) array.SetValue(ValueConverter.Convert(items[i], type), i);
+            return array;
         }
 
         private Setter CreateSetter(XElement e, Chain? up)
