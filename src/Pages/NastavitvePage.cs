@@ -146,7 +146,7 @@ public partial class NastavitvePage : PosContentPage
         SetPicker(PosFontSize, Get(n, "PosFontSize", "16"));
         SetPicker(PosKategorijaFontSize, Get(n, "PosKategorijaFontSize", "14"));
         SetPicker(PosGumbVelikost, Get(n, "PosGumbVelikost", "Srednji"));
-        SetPicker(TemaCombo, Get(n, "Tema", "Temna"));
+        SetPicker(TemaCombo, Get(n, "Tema", "Svetla"));
         ThemeService.SetTheme(Selected(TemaCombo));
         var lang = Get(n, "Language", Get(n, "Jezik", "sl"));
         SetPicker(JezikCombo, NormalizeLanguage(lang));
@@ -351,10 +351,12 @@ public partial class NastavitvePage : PosContentPage
         _mesta = await _localDb.GetProizvodnaMestaAsync();
         _artikli = await _localDb.GetArtikliAsync();
 
+        var filterMesto = Selected(FilterProizvodnoMesto, "Vse");
+        var filterArtikel = Selected(FilterArtikel, "Vse");
         FilterProizvodnoMesto.ItemsSource = WithAll(_mesta.Select(x => x.Naziv));
         FilterArtikel.ItemsSource = WithAll(_artikli.Select(x => x.Naziv));
-        FilterProizvodnoMesto.SelectedIndex = 0;
-        FilterArtikel.SelectedIndex = 0;
+        SetPicker(FilterProizvodnoMesto, filterMesto);
+        SetPicker(FilterArtikel, filterArtikel);
 
         var poveze = await _localDb.GetArtikelProizvodnaMestaAsync();
         ArtikliMestaList.ItemsSource = poveze.Select(x => new ArtikelMestoRow(
@@ -362,6 +364,7 @@ public partial class NastavitvePage : PosContentPage
             _mesta.FirstOrDefault(m => m.ProizvodnoMestoID == x.ProizvodnoMestoID)?.Naziv ?? $"Mesto {x.ProizvodnoMestoID}",
             x.ArtikelID,
             x.ProizvodnoMestoID))
+            .Where(x => (filterMesto == "Vse" || x.MestoNaziv == filterMesto) && (filterArtikel == "Vse" || x.ArtikelNaziv == filterArtikel))
             .ToList();
         StatusText.Text = $"Povezave artiklov in mest: {poveze.Count}";
     }
@@ -405,7 +408,6 @@ public partial class NastavitvePage : PosContentPage
     private void PovezavaCombo_SelectionChanged(object s, EventArgs e)
     {
         bool tcp = Selected(PovezavaCombo).Equals("TCP/IP", StringComparison.OrdinalIgnoreCase);
-        TcpIP.IsVisible = tcp;
         TcpPort.IsVisible = tcp;
     }
 

@@ -184,7 +184,7 @@ public partial class NastavitvePage
 
     private async Task NaloziOpombeAsync()
     {
-        var filter = Selected(OpombeFilter);
+        var filter = Selected(OpombeFilter, "Vse");
         var opombe = await _localDb.GetOpombeAsync(filter == "Vse" ? null : filter);
         OpombeList.ItemsSource = opombe;
         StatusText.Text = $"Opombe: {opombe.Count}";
