@@ -2,5 +2,4 @@
 namespace BrileNix.Pages;
 
 public class NastavitvePage : PosContentPage { }
-public class PorocilaPage : PosContentPage { }
 public class NarocilaPage : PosContentPage { }

@@ -6,6 +6,25 @@ using System.Collections.Specialized;
 using System.Windows.Input;
 using Microsoft.Maui.Graphics;
 
+namespace Microsoft.Maui
+{
+    /// <summary>Keyboard kinds (in Microsoft.Maui, as in MAUI Core).</summary>
+    public class Keyboard
+    {
+        private readonly string _name;
+        private Keyboard(string name) { _name = name; }
+        public static Keyboard Default { get; } = new(nameof(Default));
+        public static Keyboard Text { get; } = new(nameof(Text));
+        public static Keyboard Numeric { get; } = new(nameof(Numeric));
+        public static Keyboard Email { get; } = new(nameof(Email));
+        public static Keyboard Telephone { get; } = new(nameof(Telephone));
+        public static Keyboard Plain { get; } = new(nameof(Plain));
+        public static Keyboard Url { get; } = new(nameof(Url));
+        public static Keyboard Chat { get; } = new(nameof(Chat));
+        public override string ToString() => _name;
+    }
+}
+
 namespace Microsoft.Maui.Controls
 {
     public class Label : View
@@ -129,21 +148,6 @@ namespace Microsoft.Maui.Controls
     public class SearchBar : InputView
     {
         public event EventHandler? SearchButtonPressed;
-    }
-
-    public class Keyboard
-    {
-        private readonly string _name;
-        private Keyboard(string name) { _name = name; }
-        public static Keyboard Default { get; } = new(nameof(Default));
-        public static Keyboard Text { get; } = new(nameof(Text));
-        public static Keyboard Numeric { get; } = new(nameof(Numeric));
-        public static Keyboard Email { get; } = new(nameof(Email));
-        public static Keyboard Telephone { get; } = new(nameof(Telephone));
-        public static Keyboard Plain { get; } = new(nameof(Plain));
-        public static Keyboard Url { get; } = new(nameof(Url));
-        public static Keyboard Chat { get; } = new(nameof(Chat));
-        public override string ToString() => _name;
     }
 
     public class Picker : View

@@ -19,7 +19,7 @@ public partial class PorocilaPage : PosContentPage
             var opt = await EscPosPrintOptions.ForReceiptAsync(_localDb);
             var doc = new EscPosDocument(opt)
                 .Begin()
-                .CenterLine(prijava?.NazivPodjetja ?? "ePOSTerminal", bold: true, narrow: opt.PaperWidth == EscPosPaperWidth.Mm80);
+                .CenterLine(prijava?.NazivPodjetja ?? "ePOSTerminal", bold: true, doubleSize: opt.PaperWidth == EscPosPaperWidth.Mm80);
             if (!string.IsNullOrWhiteSpace(prijava?.PoslovalnicaNaziv))
                 doc.CenterLine(prijava!.PoslovalnicaNaziv!);
 
