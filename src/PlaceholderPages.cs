@@ -2,4 +2,3 @@
 namespace BrileNix.Pages;
 
 public class NastavitvePage : PosContentPage { }
-public class NarocilaPage : PosContentPage { }
