@@ -38,7 +38,6 @@ public partial class ArhivRacunovPage : PosContentPage
         var racuni = await _localDb.GetPosRacuniAsync(_od, _do);
         RacuniGrid.ItemsSource = racuni;
         DetajliText.Text = $"Računi: {racuni.Count} | Skupaj: {racuni.Sum(x => x.ZnesekSkupaj):F2} EUR";
-        StatusText.Text = "";
     }
 
     private async void LoadArchive_Click(object sender, EventArgs e)

@@ -53,6 +53,7 @@ public sealed class MenuPage : ContentPage
         _clockTimer.Start();
         _syncTimer.Start();
         await _kdsNotificationService.StartAsync(_prijava);
+        await _services.GetRequiredService<AutoZakljucekService>().StartAsync();
         if (!_languageInitialized) await LoadSavedLanguageAsync();
         await UpdateStatusAsync();
         await UpdateOfflineCountAsync();

@@ -194,6 +194,8 @@ public class AutoZakljucekService : IDisposable
 
             var z = new ZakljucekBlagajneLokalno
             {
+                ZaporednaStevilka = await _localDb.GetNextZaporednaStevilkaZakljuckaAsync(prijava.PoslovalnicaID ?? 0, prijava.BlagajnaID ?? 0),
+                UporabnikID = prijava.UporabnikID,
                 RacunID = prijava.RacunID,
                 PoslovalnicaID = prijava.PoslovalnicaID ?? 0,
                 BlagajnaID = prijava.BlagajnaID ?? 0,
