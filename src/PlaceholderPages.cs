@@ -1,5 +1,0 @@
-// ZAČASNO: nadomestki strani, ki jih dopolnjujeta naslednja koraka (nastavitve, poročila, naročila).
-namespace BrileNix.Pages;
-
-public class PorocilaPage : PosContentPage { }
-public class NarocilaPage : PosContentPage { }
