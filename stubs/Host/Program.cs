@@ -2,6 +2,7 @@
 // App's window, runs the UI loop, prints the current screen as text and takes the user's taps and
 // typing from standard input, one command a line (also piped from a file):
 //   show | tap TEXT | type FIELD TEXT | enter FIELD | pick FIELD ITEM | answer TEXT | back | wait MS | quit
+// (a # starts a comment)
 using System.Collections.Concurrent;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui;
@@ -25,8 +26,9 @@ while (true)
     string? line;
     while (!input.TryTake(out line)) screen.Wait(50); // the app keeps running while the user thinks
     if (line == null || line.Trim() == "quit") break;
+    line = System.Text.RegularExpressions.Regex.Replace(line, @"(^|\s+)#.*$", ""); // comments
     var parts = line.Trim().Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
-    if (parts.Length == 0 || parts[0].StartsWith('#')) continue;
+    if (parts.Length == 0) continue;
     var arg = parts.Length > 1 ? parts[1] : "";
     string Field() => arg.Split(' ', 2)[0];
     string Rest() => arg.Split(' ', 2).ElementAtOrDefault(1) ?? "";
