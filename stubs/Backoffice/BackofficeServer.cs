@@ -1,6 +1,6 @@
 // Stand-in for the backoffice REST API server (it can't be had here): every route of
 // LorlaNex.Services.ApiPoti, answered from the in-memory Podatki (seed.json). Login issues a bearer
-// token that all other routes require; bodies and answers use Newtonsoft.Json and the DTOs' wire names.
+// token that all other routes require (kept in a file when one is given, so a login outlives a restart); bodies and answers use Newtonsoft.Json and the DTOs' wire names.
 using System.Globalization;
 using System.Numerics;
 using System.Security.Cryptography;
@@ -12,14 +12,15 @@ namespace Backoffice;
 
 public static class BackofficeServer
 {
-    /// <summary>Zažene strežnik na url (vrata 0 = prosta vrata); vrne aplikacijo in njen dejanski naslov.</summary>
-    public static async Task<(WebApplication App, string BaseUrl)> StartAsync(string url, string? seedPath = null)
+    /// <summary>Zažene strežnik na url (vrata 0 = prosta vrata); vrne aplikacijo in njen dejanski naslov.
+    /// Z datoteko tokenov izdani žetoni preživijo ponovni zagon.</summary>
+    public static async Task<(WebApplication App, string BaseUrl)> StartAsync(string url, string? seedPath = null, string? tokeniPot = null)
     {
         var builder = WebApplication.CreateSlimBuilder();
         builder.Logging.ClearProviders();
         builder.WebHost.UseUrls(url);
         var app = builder.Build();
-        new Streznik(app, Podatki.Nalozi(seedPath ?? Path.Combine(AppContext.BaseDirectory, "seed.json"))).Mapiraj();
+        new Streznik(app, Podatki.Nalozi(seedPath ?? Path.Combine(AppContext.BaseDirectory, "seed.json")), tokeniPot).Mapiraj();
         await app.StartAsync();
         return (app, app.Urls.First());
     }
@@ -38,11 +39,36 @@ internal sealed class Streznik
     private readonly Dictionary<string, (Uporabnik Uporabnik, DateTime Potece)> _tokeni = new();
     private readonly Dictionary<string, Uporabnik> _refreshTokeni = new();
     private readonly Dictionary<int, decimal> _odprteBlagajne = new();
+    private readonly string? _tokeniPot;
 
-    public Streznik(WebApplication app, Podatki podatki)
+    public Streznik(WebApplication app, Podatki podatki, string? tokeniPot = null)
     {
         _app = app;
         _p = podatki;
+        _tokeniPot = tokeniPot;
+        if (tokeniPot == null || !File.Exists(tokeniPot)) return;
+        var shranjeni = JsonConvert.DeserializeObject<ShranjeniTokeni>(File.ReadAllText(tokeniPot))!;
+        foreach (var (token, t) in shranjeni.Tokeni)
+            if (_p.Uporabniki.Find(u => u.UporabnikID == t.UporabnikID) is { } u) _tokeni[token] = (u, t.Potece);
+        foreach (var (token, id) in shranjeni.Refresh)
+            if (_p.Uporabniki.Find(u => u.UporabnikID == id) is { } u) _refreshTokeni[token] = u;
+    }
+
+    private sealed class ShranjeniTokeni
+    {
+        public Dictionary<string, (int UporabnikID, DateTime Potece)> Tokeni { get; set; } = new();
+        public Dictionary<string, int> Refresh { get; set; } = new();
+    }
+
+    /// <summary>Zapiše veljavne žetone in refresh žetone v datoteko tokenov (če je dana).</summary>
+    private void ShraniTokene()
+    {
+        if (_tokeniPot == null) return;
+        File.WriteAllText(_tokeniPot, JsonConvert.SerializeObject(new ShranjeniTokeni
+        {
+            Tokeni = _tokeni.Where(t => t.Value.Potece >= DateTime.Now).ToDictionary(t => t.Key, t => (t.Value.Uporabnik.UporabnikID, t.Value.Potece)),
+            Refresh = _refreshTokeni.ToDictionary(t => t.Key, t => t.Value.UporabnikID)
+        }));
     }
 
     // ── Pripomočki ────────────────────────────────────────────
@@ -161,6 +187,7 @@ internal sealed class Streznik
         };
         _tokeni[odgovor.Token] = (u, odgovor.Potece);
         _refreshTokeni[odgovor.RefreshToken] = u;
+        ShraniTokene();
         return odgovor;
     }
 
@@ -310,6 +337,7 @@ internal sealed class Streznik
         _app.MapPost(ApiPoti.Odjava, (HttpContext c) =>
         {
             _tokeni.Remove(c.Request.Headers.Authorization.ToString()[7..].Trim());
+            ShraniTokene();
             return Json(new { message = "Odjava je uspela." });
         });
 

@@ -1,8 +1,8 @@
 // Stand-in for the phone (the MAUI host): starts the app from MauiProgram.CreateMauiApp(), opens the
 // App's window, runs the UI loop, prints the current screen as text and takes the user's taps and
 // typing from standard input, one command a line (also piped from a file):
-//   show | tap TEXT | type FIELD TEXT | enter FIELD | pick FIELD ITEM | answer TEXT | back | wait MS | quit
-// (a # starts a comment)
+//   show | tap TEXT | tap ROW > TEXT | type FIELD TEXT | enter FIELD | pick FIELD ITEM | answer TEXT | back | wait MS | quit
+// (tap ROW > TEXT: TEXT inside the list row whose text contains ROW; a # starts a comment)
 using System.Collections.Concurrent;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Maui;
@@ -45,7 +45,7 @@ while (true)
             case "answer": screen.Answer(arg); break;
             case "back": screen.Back(); break;
             case "wait": screen.Wait(int.Parse(arg)); break;
-            default: Console.WriteLine("? show | tap TEXT | type FIELD TEXT | enter FIELD | pick FIELD ITEM | answer TEXT | back | wait MS | quit"); break;
+            default: Console.WriteLine("? show | tap TEXT | tap ROW > TEXT | type FIELD TEXT | enter FIELD | pick FIELD ITEM | answer TEXT | back | wait MS | quit"); break;
         }
     }
     catch (Exception ex)

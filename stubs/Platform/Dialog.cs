@@ -46,7 +46,7 @@ public sealed class Dialog
     /// <summary>
     /// Answers the dialog as the user would: an alert closes with any answer; a confirmation is true when the
     /// answer matches its accept button (any other answer is its cancel); an action sheet returns the button the answer names; a prompt returns
-    /// the typed text, or null when the answer is its cancel button.
+    /// exactly the typed text (also an empty one), or null when the answer equals its cancel button.
     /// </summary>
     public void Answer(string text)
     {
@@ -54,7 +54,7 @@ public sealed class Dialog
         {
             DialogKind.Alert => null,
             DialogKind.Confirm => Matches(Accept, text),
-            DialogKind.Prompt => Matches(Cancel, text) ? null : text,
+            DialogKind.Prompt => string.Equals(Cancel, text, StringComparison.OrdinalIgnoreCase) ? null : text,
             _ => Buttons.Append(Destruction).Append(Cancel).FirstOrDefault(b => b != null && b.Equals(text, StringComparison.OrdinalIgnoreCase))
                  ?? Buttons.Append(Destruction).Append(Cancel).FirstOrDefault(b => Matches(b, text))
                  ?? throw new ArgumentException($"The action sheet has no button '{text}'.")

@@ -36,9 +36,11 @@ public sealed class Screen
         return sb.ToString();
     }
 
+    /// <summary>Taps what TEXT names; "ROW > TEXT" taps it inside the list row whose text contains ROW.</summary>
     public Screen Tap(string text)
     {
-        var target = Find(text, e => e is Button || e is CheckBox || Tappable(e) != null || RowOf(e) != null);
+        var inRow = text.Split(" > ", 2);
+        var target = Find(inRow[^1], e => e is Button || e is CheckBox || Tappable(e) != null || RowOf(e) != null, inRow.Length > 1 ? Row(inRow[0]) : null);
         Run(() =>
         {
             switch (target)
@@ -117,15 +119,19 @@ public sealed class Screen
 
     // ---- finding what the user means ----
 
-    private Element Find(string text, Func<Element, bool> kind)
+    private Element Find(string text, Func<Element, bool> kind, Element? within = null)
     {
         var names = FieldNames();
-        var candidates = Visible(Page).Where(kind).ToList();
+        var candidates = Visible(within ?? Page).Where(kind).ToList();
         Element? Match(Func<string, bool> test) => candidates.FirstOrDefault(e => Texts(e, names).Any(test));
         return Match(t => t.Equals(text, StringComparison.OrdinalIgnoreCase))
             ?? Match(t => t.Contains(text, StringComparison.OrdinalIgnoreCase))
             ?? throw new InvalidOperationException($"Nothing on '{Page?.Title}' matches '{text}'.\n{Show()}");
     }
+
+    private Element Row(string text) =>
+        Visible(Page).FirstOrDefault(e => RowOf(e) != null && RowText(e).Contains(text, StringComparison.OrdinalIgnoreCase))
+        ?? throw new InvalidOperationException($"No list row on '{Page?.Title}' contains '{text}'.\n{Show()}");
 
     private Dictionary<Element, string> FieldNames()
     {
