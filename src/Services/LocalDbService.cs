@@ -679,7 +679,7 @@ public class LocalDbService : ILocalDbService
     public async Task ClearAllDataAsync() =>
         await (await DbAsync()).RunInTransactionAsync(c =>
         {
-            foreach (var tabela in Tabele)
+            foreach (var tabela in Tabele.Except(new[] { typeof(PrijavaInfo), typeof(Nastavitev) })) // prijava in nastavitve naprave ostanejo
                 c.DeleteAll(c.GetMapping(tabela));
         });
 }

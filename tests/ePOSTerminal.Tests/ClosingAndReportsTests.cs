@@ -54,7 +54,13 @@ public class ClosingAndReportsTests
         Assert.Contains("Kartica (1)", job);
         Assert.Contains("DDV specifikacija:", job);
         Assert.DoesNotContain("Ana Novak (1)", job);
+        Assert.Contains("Promet bruto:", job);
         Assert.Contains("Zaključek je poslan na tiskalnik.", s.Show());
+
+        s.Tap("PrintOsnovni").Tap("🖨");
+        job = printer.WaitForJob(4);
+        Assert.DoesNotContain("Promet bruto:", job);
+        Assert.Contains("DDV specifikacija:", job);
     }
 
     [Theory]

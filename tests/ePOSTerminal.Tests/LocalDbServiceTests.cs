@@ -141,7 +141,7 @@ public class LocalDbServiceTests : IDisposable
     }
 
     [Fact]
-    public async Task ClearAllData_EmptiesEveryTable()
+    public async Task ClearAllData_EmptiesEveryTableButTheLoginAndTheDeviceSettings()
     {
         await Db.SaveNastavitevAsync("Tema", "Temna");
         await Db.SavePrijavaAsync(new PrijavaInfo { Email = "a@b.si" });
@@ -150,8 +150,8 @@ public class LocalDbServiceTests : IDisposable
 
         await Db.ClearAllDataAsync();
 
-        Assert.Equal("Svetla", await Db.GetNastavitevAsync("Tema", "Svetla"));
-        Assert.Null(await Db.GetPrijavaAsync());
+        Assert.Equal("Temna", await Db.GetNastavitevAsync("Tema", "Svetla"));
+        Assert.Equal("a@b.si", (await Db.GetPrijavaAsync())?.Email);
         Assert.Empty(await Db.GetPosRacuniAsync());
         Assert.Empty(await Db.GetArtikliAsync());
     }

@@ -166,9 +166,9 @@ public class OrderingTests : IDisposable
     }
 
     [Theory]
-    [InlineData("Horvat", "Janez Horvat", "Espresso", "1 x 1.40 = 1.40 EUR")]      // cenovna skupina stranke
-    [InlineData("mlin", "Mlin d.o.o.", "Pivo 0,5 l", "1 x 3.00 = 2.40 EUR")]      // cenik stranke, happy hour
-    public async Task J13_ChooseCustomer_ItsPricesApply(string iskanje, string stranka, string artikel, string vrstica)
+    [InlineData("Horvat", "Janez Horvat", "Espresso", "1 x 1.40 = 1.40 EUR", "1 x 1.60 = 1.60 EUR")]      // cenovna skupina stranke
+    [InlineData("mlin", "Mlin d.o.o.", "Pivo 0,5 l", "1 x 3.00 = 2.40 EUR", "1 x 3.50 = 2.80 EUR")]      // cenik stranke, happy hour
+    public async Task J13_ChooseCustomer_ItsPricesApply_ShownAndKeptOnlyAtItsTable(string iskanje, string stranka, string artikel, string vrstica, string brezStranke)
     {
         await using var app = await StartAsync();
         var db = app.Get<ILocalDbService>();
@@ -182,6 +182,14 @@ public class OrderingTests : IDisposable
         Assert.IsType<PosTerminalPage>(s.Page);
         Assert.Equal(stranka, await db.GetNastavitevAsync("CurrentStrankaNaziv"));
         Assert.Contains(vrstica, Add(s, "Pijača", artikel).Show());
+        Assert.Contains($"Stranka: {stranka}", s.Show());
+
+        s.Tap("NAROČILO").Answer("OK").Tap("T1");                 // ista miza obdrži stranko
+        Assert.Contains($"Stranka: {stranka}", s.Show());
+        s.Back().Tap("T2");                                       // druga miza je brez nje
+        Assert.Contains("Stranka: -", s.Show());
+        Assert.Contains(brezStranke, Add(s, "Pijača", artikel).Show());
+        Assert.Null(await db.GetNastavitevAsync("CurrentStrankaID"));
     }
 
     [Fact]

@@ -227,7 +227,7 @@ public class SettingsTests
     }
 
     [Fact]
-    public async Task J38_LocalData_IsClearedOnlyAfterConfirming()
+    public async Task J38_LocalData_IsClearedOnlyAfterConfirming_LoginAndDeviceSettingsStay()
     {
         await using var app = await TestApp.StartAsync();
         var db = app.Get<ILocalDbService>();
@@ -236,8 +236,10 @@ public class SettingsTests
 
         s.Tap("Počisti podatke").Answer("Da");
         Assert.Empty(await db.GetArtikliAsync());
-        Assert.Null(await db.GetPrijavaAsync());
         Assert.Contains("Lokalni podatki so počiščeni.", s.Show());
+        var racun = await app.IssueReceiptAsync("Ana Novak", 1, (1, "Goveja juha", 4.50m, 9.5m));
+        Assert.StartsWith($"1-1-{DateTime.Now:yy}-", racun.StevilkaRacuna);
+        Assert.False(string.IsNullOrEmpty(racun.ZOI));
     }
 
     private static string WaitForJob(TestPrinter printer)

@@ -94,6 +94,9 @@ public sealed class IzberiMizoPage : PosContentPage
 
     private async Task OdpriMizoAsync(Miza miza, NarociloLokalno? narocilo)
     {
+        if (await _localDb.GetNastavitevAsync("CurrentMizaID") != miza.MizaID.ToString())
+            foreach (var kljuc in new[] { "CurrentStrankaID", "CurrentStrankaNaziv", "CurrentCenovnaSkupinaID" })
+                await _localDb.DeleteNastavitevAsync(kljuc); // stranka velja le za mizo, pri kateri je izbrana
         await _localDb.SaveNastavitevAsync("CurrentMizaID", miza.MizaID.ToString(), "Trenutna miza");
         await _localDb.SaveNastavitevAsync("CurrentMizaOznaka", miza.Oznaka, "Trenutna miza oznaka");
         if (narocilo != null)

@@ -52,12 +52,14 @@ public partial class PosTerminalPage : PosContentPage
         {
             DelavecText.Text = $"{L("Delavec")}: {_delavecIme}";
             MizaText.Text = $"{L("Miza")}: {_mizaOznaka}";
+            StrankaText.Text = $"{L("Stranka")}: {await _localDb.GetNastavitevAsync("CurrentStrankaNaziv", "-")}";
             RenderCart();
             return;
         }
 
         _dataLoaded = true;
         await LoadDataAsync();
+        StrankaText.Text = $"{L("Stranka")}: {await _localDb.GetNastavitevAsync("CurrentStrankaNaziv", "-")}";
     }
 
     private async Task LoadDataAsync()

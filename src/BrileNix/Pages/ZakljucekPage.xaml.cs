@@ -302,7 +302,9 @@ public partial class ZakljucekPage : PosContentPage
            .LeftRight("Datum:", z.DatumZakljucka.ToString("dd.MM.yyyy HH:mm"), false)
            .LeftRight("Računi:", z.RacunOd + " - " + z.RacunDo, false)
            .LeftRight("Število računov:", z.SteviloRacunov.ToString(), false)
-           .LeftRight("Storno:", z.SteviloStornacij.ToString(), false).Separator('-')
+           .LeftRight("Storno:", z.SteviloStornacij.ToString(), false);
+        if (PrintOsnovni.IsChecked)
+            doc.Separator('-')
            .LeftRight("Promet bruto:", $"{z.SkupniPrometBruto:F2} EUR", false)
            .LeftRight("Promet neto:", $"{z.SkupniPrometNeto:F2} EUR", false)
            .LeftRight("DDV:", $"{z.SkupniDDV:F2} EUR", false)
