@@ -431,7 +431,7 @@ public class SyncService : ISyncService
                 }).ToList());
             }
 
-            var artikli = await PrenesiAsync("Artikli", _apiService.GetArtikliAsync(), napake);
+            var artikli = await VklopljenoAsync("SyncArtikli") ? await PrenesiAsync("Artikli", _apiService.GetArtikliAsync(), napake) : null;
             if (artikli != null)
             {
                 await _localDb.SaveArtikliAsync(artikli.Select(a => new ArtikelCache
@@ -475,7 +475,7 @@ public class SyncService : ISyncService
                 result.KategorijeCount = kategorije.Count;
             }
 
-            var ceniki = await PrenesiAsync("Ceniki", _apiService.GetCenikiAsync(), napake);
+            var ceniki = await VklopljenoAsync("SyncCeniki") ? await PrenesiAsync("Ceniki", _apiService.GetCenikiAsync(), napake) : null;
             if (ceniki != null)
             {
                 await _localDb.SaveCenikiAsync(ceniki.Select(c => new CenikCache
@@ -535,7 +535,7 @@ public class SyncService : ISyncService
                 result.NaciniPlacilCount = nacini.Count;
             }
 
-            var stranke = await PrenesiAsync("Stranke", _apiService.GetStrankeAsync(), napake);
+            var stranke = await VklopljenoAsync("SyncStranke") ? await PrenesiAsync("Stranke", _apiService.GetStrankeAsync(), napake) : null;
             if (stranke != null)
             {
                 await _localDb.SaveStrankeAsync(stranke.Select(s => new StrankaCache
@@ -627,6 +627,24 @@ public class SyncService : ISyncService
                 result.SkladiscaCount = skladisca.Count;
             }
 
+            var skladisceId = int.TryParse(await _localDb.GetNastavitevAsync("SkladisceID", "1"), out var nastavljeno) ? nastavljeno : 1;
+            var zaloga = await VklopljenoAsync("SyncZaloga") ? await PrenesiAsync("Zaloga", _apiService.GetZalogaBySkladisceAsync(skladisceId), napake) : null;
+            if (zaloga != null)
+            {
+                await _localDb.SaveZalogaAsync(zaloga.Select(z => new ZalogaLokalno
+                {
+                    SkladisceID = skladisceId,
+                    ArtikelID = z.ArtikelID,
+                    ArtikelNaziv = z.ArtikelNaziv ?? z.Naziv ?? "",
+                    EAN = z.ArtikelEAN ?? z.EAN,
+                    KolicinaNaZalogi = z.KolicinaNaZalogi,
+                    RazpolozljivaKolicina = z.RazpolozljivaKolicina,
+                    MinZaloga = z.MinZaloga ?? 0,
+                    OptimalnaZaloga = z.OptimalnaZaloga ?? 0,
+                    DatumSinhronizacije = zdaj
+                }).ToList());
+            }
+
             var enote = await PrenesiAsync("EnoteMere", _apiService.GetEnoteMereAsync(), napake);
             if (enote != null)
             {
@@ -712,6 +730,18 @@ public class SyncService : ISyncService
                     DatumSinhronizacije = zdaj
                 }).ToList());
                 result.PoslovalniceCount = poslovalnice.Count;
+            }
+
+            var blagajne = await VklopljenoAsync("SyncBlagajne") ? await PrenesiAsync("Blagajne", _apiService.GetBlagajneByPoslovalnicaAsync(poslovalnicaId), napake) : null;
+            if (blagajne != null)
+            {
+                await _localDb.SaveBlagajneAsync(blagajne.Select(b => new BlagajnaCache
+                {
+                    BlagajnaID = b.BlagajnaID,
+                    SifraBlagajne = b.SifraBlagajne,
+                    Naziv = b.Naziv,
+                    Aktivno = b.Aktivno
+                }).ToList());
             }
 
             var racuni = await PrenesiAsync("PosRacuni", _apiService.GetPosRacuniAsync(), napake);
@@ -803,6 +833,9 @@ public class SyncService : ISyncService
 
         return racuni.Count;
     }
+
+    /// <summary>Ali je prenos vklopljen v zavihku Sinhronizacija (shranjeno "False" ga izklopi).</summary>
+    private async Task<bool> VklopljenoAsync(string kljuc) => await _localDb.GetNastavitevAsync(kljuc) != "False";
 
     private async Task<List<T>?> PrenesiAsync<T>(string tipEntitete, Task<ApiResponse<List<T>>> klic, List<string> napake)
     {

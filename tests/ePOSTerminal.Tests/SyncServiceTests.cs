@@ -48,6 +48,23 @@ public class SyncServiceTests : IAsyncLifetime
         return racun;
     }
 
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public async Task SyncAll_StockOfTheChosenWarehouse_ArticlesCustomersPriceListsRegisters_OnlyWhenTheirBoxIsOn(bool vklopljeno)
+    {
+        foreach (var kljuc in new[] { "SyncZaloga", "SyncArtikli", "SyncStranke", "SyncCeniki", "SyncBlagajne" })
+            await Db.SaveNastavitevAsync(kljuc, vklopljeno.ToString());
+        await Db.SaveNastavitevAsync("SkladisceID", "2");
+
+        var r = await Sync.SyncAllAsync(1, 1);
+
+        Assert.True(r.Success, r.ErrorMessage);
+        Assert.Equal(vklopljeno ? new[] { (2, "Coca-Cola 0,33 l", 48m), (2, "Pivo 0,5 l", 100m) } : Array.Empty<(int, string, decimal)>(),
+            (await Db.GetZalogaAsync()).Select(z => (z.SkladisceID, z.ArtikelNaziv, z.KolicinaNaZalogi)).OrderBy(z => z.ArtikelNaziv));
+        Assert.Equal(vklopljeno ? (8, 2, 3, 2) : (0, 0, 0, 0), (r.ArtikliCount, r.StrankeCount, r.CenikiCount, (await Db.GetBlagajneAsync()).Count));
+    }
+
     [Fact]
     public async Task SyncAll_FillsTheLocalTablesFromTheServer_AndCountsThem()
     {
