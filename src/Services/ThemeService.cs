@@ -1343,6 +1343,8 @@ public static class ThemeService
     private static string TranslateClean(string text)
     {
         if (string.IsNullOrWhiteSpace(text)) return text;
+        // Besedilo, ki je že prevod, se prevaja iz svojega slovenskega izvirnika.
+        text = LiteralTranslations.ContainsKey(text) ? text : LiteralTranslations.FirstOrDefault(t => t.Value.ContainsValue(text)).Key ?? text;
         var lang = LocalizationService.CurrentLanguage;
         if (lang == "sl") return text;
 

@@ -21,7 +21,7 @@ public class MenuTests
     }
 
     [Fact]
-    public async Task J5_ChangeLanguage_TextsChangeAndTheChoiceIsKept()
+    public async Task J5_ChangeLanguage_TextsChangeAndTheChoiceIsKept_AlsoFromAMenuBuiltInAnotherLanguage()
     {
         await using var app = await TestApp.StartAsync();
         var db = app.Get<ILocalDbService>();
@@ -32,8 +32,13 @@ public class MenuTests
         Assert.Contains("[POROSITË]", app.Screen.Show());
         Assert.Equal("sq", await db.GetNastavitevAsync("Language"));
 
+        app.Restart();                                  // the menu is built in the saved sq
+        Assert.Contains("[POROSITË]", app.Screen.Show());
         app.Screen.Pick("Gjuha", "Slovenščina");
+        Assert.Contains("[POS TERMINAL]", app.Screen.Show());
         Assert.Contains("[NAROČILA]", app.Screen.Show());
+        app.Screen.Pick("Jezik", "Македонски");
+        Assert.Contains("[НАРАЧКИ]", app.Screen.Show());
     }
 
     [Fact]
