@@ -38,7 +38,7 @@ public partial class NastavitvePage : PosContentPage
             MainAreaGrid.RowDefinitions.Add(new RowDefinition(GridLength.Auto));
             MainAreaGrid.RowDefinitions.Add(new RowDefinition(GridLength.Star));
             MainAreaGrid.ColumnSpacing = 0;
-            TabsPanel.Direction = FlexDirection.Column;
+            TabsPanel.Direction = FlexDirection.Row;
             TabsPanel.Wrap = FlexWrap.Wrap;
             TabsPanel.AlignItems = FlexAlignItems.Center;
             TabsScroll.Orientation = ScrollOrientation.Vertical;
@@ -52,7 +52,7 @@ public partial class NastavitvePage : PosContentPage
             MainAreaGrid.ColumnDefinitions.Add(new ColumnDefinition(GridLength.Star));
             MainAreaGrid.RowDefinitions.Add(new RowDefinition(GridLength.Star));
             MainAreaGrid.ColumnSpacing = 14;
-            TabsPanel.Direction = FlexDirection.Row;
+            TabsPanel.Direction = FlexDirection.Column;
             TabsPanel.Wrap = FlexWrap.NoWrap;
             TabsPanel.AlignItems = FlexAlignItems.Center;
             TabsScroll.Orientation = ScrollOrientation.Vertical;
@@ -353,10 +353,12 @@ public partial class NastavitvePage : PosContentPage
 
         var filterMesto = Selected(FilterProizvodnoMesto, "Vse");
         var filterArtikel = Selected(FilterArtikel, "Vse");
+        _polnimFiltre = true;
         FilterProizvodnoMesto.ItemsSource = WithAll(_mesta.Select(x => x.Naziv));
         FilterArtikel.ItemsSource = WithAll(_artikli.Select(x => x.Naziv));
         SetPicker(FilterProizvodnoMesto, filterMesto);
         SetPicker(FilterArtikel, filterArtikel);
+        _polnimFiltre = false;
 
         var poveze = await _localDb.GetArtikelProizvodnaMestaAsync();
         ArtikliMestaList.ItemsSource = poveze.Select(x => new ArtikelMestoRow(
@@ -369,8 +371,8 @@ public partial class NastavitvePage : PosContentPage
         StatusText.Text = $"Povezave artiklov in mest: {poveze.Count}";
     }
 
-    private async void FilterMesto_SelectionChanged(object s, EventArgs e) => await NaloziArtikliMestaAsync();
-    private async void FilterArtikel_SelectionChanged(object s, EventArgs e) => await NaloziArtikliMestaAsync();
+    private async void FilterMesto_SelectionChanged(object s, EventArgs e) { if (!_polnimFiltre) await NaloziArtikliMestaAsync(); }
+    private async void FilterArtikel_SelectionChanged(object s, EventArgs e) { if (!_polnimFiltre) await NaloziArtikliMestaAsync(); }
 
     // ================== TISKALNIKI + MESTA ==================
 

@@ -174,7 +174,7 @@ namespace LorlaNex.Services
             var naslov = prijava?.NaslovFirme ?? prijava?.PoslovalnicaNaslov ?? "";
             var davcna = prijava?.DavcnaStevilka ?? "";
 
-            var datumIzdaje = DateTime.Now;
+            var datumIzdaje = data.DatumIzdaje ?? DateTime.Now;
             var fursStevilka = await BuildSlovenijaFursStevilkaAsync(data, stevilkaRacuna, datumIzdaje);
             var opts = await EscPosPrintOptions.ForReceiptAsync(_localDb);
             var lang = NormalizePrintLanguage(opts.Language);
@@ -460,12 +460,12 @@ namespace LorlaNex.Services
                 var filepath = System.IO.Path.Combine(folder, filename);
 
                 // Formatirana vsebina žetona
-                var fursStevilka = await BuildSlovenijaFursStevilkaAsync(data, stevilkaRacuna, DateTime.Now);
+                var fursStevilka = await BuildSlovenijaFursStevilkaAsync(data, stevilkaRacuna, data.DatumIzdaje ?? DateTime.Now);
                 var isSlovenia = IsSlovenia((await _localDb.GetPrijavaAsync())?.DrzavaPodjetja);
                 var sb = new System.Text.StringBuilder();
                 sb.AppendLine("==================================");
                 sb.AppendLine("        ePOSTerminal");
-                sb.AppendLine($"{Tr("Racun.Date")}: {DateTime.Now:dd.MM.yyyy HH:mm}");
+                sb.AppendLine($"{Tr("Racun.Date")}: {data.DatumIzdaje ?? DateTime.Now:dd.MM.yyyy HH:mm}");
                 sb.AppendLine("==================================");
                 sb.AppendLine($"{Tr("Racun.Number")}: {stevilkaRacuna}");
                 if (!string.IsNullOrWhiteSpace(fursStevilka))
@@ -723,7 +723,7 @@ namespace LorlaNex.Services
                                 Naziv = p.Artikel?.Naziv ?? p.Naziv,
                                 Kolicina = p.Kolicina,
                                 Cena = p.Artikel?.ProdajnaCena ?? p.Cena,
-                                DDV = p.StopnjaDDV,
+                                DDV = p.Artikel?.StopnjaDDV ?? p.StopnjaDDV,
                                 Popust = p.PopustProcent,
                                 ZnesekSkupaj = p.Skupaj,
                                 Opomba = p.Opomba ?? ""
@@ -776,10 +776,13 @@ namespace LorlaNex.Services
                 catch (Exception syncEx)
                 {
                     System.Diagnostics.Debug.WriteLine($"API sync napaka (Created Racun, offline fallback): {syncEx.Message}");
-                    // Račun je že shranjen lokalno → offline-first, sync pozneje
-                    racun.JeSinhronizirano = false;
-                    racun.Opomba = AppendSyncNote(racun.Opomba, syncEx.Message);
-                    await _localDb.SavePosRacunAsync(racun);
+                    // Račun je že shranjen lokalno → offline-first, sync pozneje (če ga backend še nima)
+                    if (result.PosRacunID == null)
+                    {
+                        racun.JeSinhronizirano = false;
+                        racun.Opomba = AppendSyncNote(racun.Opomba, syncEx.Message);
+                        await _localDb.SavePosRacunAsync(racun);
+                    }
                     result.ErrorMessage = syncEx.Message;
                 }
                 await PrintRacunAsync(data, stevilkaRacuna);
@@ -966,8 +969,9 @@ namespace LorlaNex.Services
                 TotalZnesek = racun.ZnesekSkupaj,
                 Popust = racun.Popust,
                 StrankaID = racun.StrankaID,
-                Opomba = racun.Opomba ?? "",
+                Opomba = string.Join("\n", (racun.Opomba ?? "").Split('\n').Where(l => !l.StartsWith("API sync napaka") && !l.StartsWith("Kopija tiskana"))),
                 StevilkaRacuna = racun.StevilkaRacuna,
+                DatumIzdaje = racun.DatumIzdaje,
                 ZOI = racun.ZOI ?? "",
                 EOR = racun.EOR ?? "",
                 QRVsebina = racun.QRVsebina ?? "",

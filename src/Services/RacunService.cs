@@ -36,6 +36,7 @@ public class RacunData
     
     // FURS podatki
     public string? StevilkaRacuna { get; set; }
+    public DateTime? DatumIzdaje { get; set; }  // Ob kopiji: datum izvirnega računa
     public string? ZOI { get; set; }
     public string? EOR { get; set; }
     public string? QRVsebina { get; set; }  // Celoten niz za QR kodo (zapackan podpisan račun)

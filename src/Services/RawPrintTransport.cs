@@ -165,8 +165,9 @@ public static class RawPrintTransport
                     || (!string.IsNullOrWhiteSpace(addressCandidate)
                         && string.Equals(d.Address, addressCandidate, StringComparison.OrdinalIgnoreCase))
                     || string.Equals(d.Name, nameOrAddress, StringComparison.OrdinalIgnoreCase)
-                    || string.Equals($"{d.Name} ({d.Address})", nameOrAddress, StringComparison.OrdinalIgnoreCase)
-                    || (!string.IsNullOrWhiteSpace(d.Address)
+                    || string.Equals($"{d.Name} ({d.Address})", nameOrAddress, StringComparison.OrdinalIgnoreCase))
+                    ?? adapter.BondedDevices?.FirstOrDefault(d =>
+                    (!string.IsNullOrWhiteSpace(d.Address)
                         && nameOrAddress.Contains(d.Address, StringComparison.OrdinalIgnoreCase))
                     || (!string.IsNullOrWhiteSpace(d.Name)
                         && nameOrAddress.Contains(d.Name, StringComparison.OrdinalIgnoreCase)));

@@ -71,7 +71,14 @@ public class SyncService : ISyncService
                 if (!string.IsNullOrWhiteSpace(narocilo.Status)
                     && !string.Equals(odgovor.Data.Status, narocilo.Status, StringComparison.OrdinalIgnoreCase))
                 {
-                    await _apiService.UpdateNarociloStatusAsync(narociloId, narocilo.Status);
+                    var status = await _apiService.UpdateNarociloStatusAsync(narociloId, narocilo.Status);
+                    if (!status.Success)
+                    {
+                        narocilo.NarociloID = narociloId;
+                        await _localDb.SaveNarociloAsync(narocilo);
+                        napake.Add($"{narocilo.StevilkaNarocila}: {status.ErrorMessage}");
+                        continue;
+                    }
                 }
 
                 await _localDb.UpdateNarociloSyncAsync(narocilo.LocalID, narociloId,

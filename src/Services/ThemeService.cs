@@ -18,6 +18,9 @@ public static class ThemeService
     private static readonly BindableProperty OriginalPlaceholderProperty = BindableProperty.CreateAttached(
         "OriginalPlaceholder", typeof(string), typeof(ThemeService), null);
 
+    private static readonly BindableProperty ThemedBackgroundProperty = BindableProperty.CreateAttached(
+        "ThemedBackground", typeof(Color), typeof(ThemeService), null);
+
     private static readonly Dictionary<string, Dictionary<string, string>> LiteralTranslations = new()
     {
         ["Prijava"] = new Dictionary<string, string>
@@ -1256,18 +1259,18 @@ public static class ThemeService
 
         if (view is Layout layout)
         {
-            layout.BackgroundColor = PreserveTransparent(layout.BackgroundColor, bgMain);
+            layout.BackgroundColor = PreserveTransparent(layout, bgMain);
             foreach (var child in layout.Children)
                 ApplyToView(child, translateText);
         }
         else if (view is ScrollView sv)
         {
-            sv.BackgroundColor = PreserveTransparent(sv.BackgroundColor, bgMain);
+            sv.BackgroundColor = PreserveTransparent(sv, bgMain);
             ApplyToView(sv.Content, translateText);
         }
         else if (view is ContentView cv)
         {
-            cv.BackgroundColor = PreserveTransparent(cv.BackgroundColor, bgPanel);
+            cv.BackgroundColor = PreserveTransparent(cv, bgPanel);
             ApplyToView(cv.Content, translateText);
         }
         else if (view is Border b)
@@ -1358,7 +1361,7 @@ public static class ThemeService
     private static string GetOriginal(BindableObject view, BindableProperty property, string? current)
     {
         var saved = view.GetValue(property) as string;
-        if (!string.IsNullOrWhiteSpace(saved)) return saved;
+        if (!string.IsNullOrWhiteSpace(saved) && current == TranslateLiteral(saved)) return saved;
 
         var original = current ?? "";
         view.SetValue(property, original);
@@ -1387,9 +1390,13 @@ public static class ThemeService
         return blue;
     }
 
-    private static Color PreserveTransparent(Color? current, Color fallback)
+    // Prosojno ozadje ali ozadje, ki ga je nastavila prejšnja tema, dobi barvo trenutne teme; lastno ozadje pogleda ostane.
+    private static Color PreserveTransparent(VisualElement view, Color fallback)
     {
-        return current is null || current.Alpha <= 0.01 ? fallback : current;
+        var current = view.BackgroundColor;
+        if (current is not null && current.Alpha > 0.01 && !current.Equals(view.GetValue(ThemedBackgroundProperty))) return current;
+        view.SetValue(ThemedBackgroundProperty, fallback);
+        return fallback;
     }
 
     private static Color C(string? hex)

@@ -100,7 +100,7 @@ public class ApiServiceTests : IAsyncLifetime
     }
 
     [Fact]
-    public async Task UnreachableOrMissingServer_GivesFailureWithMessage_NeverAnException()
+    public async Task UnreachableOrMissingServer_GivesFailureWithMessage_AFailedDeleteThrows()
     {
         var zaprta = new TcpListener(IPAddress.Loopback, 0);
         zaprta.Start();
@@ -111,7 +111,7 @@ public class ApiServiceTests : IAsyncLifetime
 
         var prijava = await api.LoginAsync("demo@eposterminal.si", "demo123");
         await api.LogoutAsync();
-        await api.DeleteArtikelAsync(1);
+        await Assert.ThrowsAsync<HttpRequestException>(() => api.DeleteArtikelAsync(1));
         var povezava = await api.CheckConnectionAsync();
         api.SetBaseUrl("");
 

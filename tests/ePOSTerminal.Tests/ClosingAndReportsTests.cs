@@ -23,18 +23,19 @@ public class ClosingAndReportsTests
         Assert.Empty(await db.GetZakljuckiAsync());
 
         await IssueTwoReceiptsAsync(app);
+        await db.SavePosRacunAsync(new LorlaNex.Models.LocalCache.PosRacunLokalno { StevilkaRacuna = "1-1-26-000099", Status = "Storno", ZnesekSkupaj = -3.50m });
         s.Tap("＋");
         Assert.Contains("Zaključek št. 1 je ustvarjen: 11.50 EUR", s.Show());
         s.Answer("OK");
 
         var z = Assert.Single(await db.GetZakljuckiAsync());
         var ddv = await db.GetZakljucekDDVAsync(z.LocalID);
-        Assert.Equal((1, 11.50m, 2, true), (z.ZaporednaStevilka, z.SkupniPrometBruto, z.SteviloRacunov, z.JeSinhronizirano));
+        Assert.Equal((1, 11.50m, 2, 1, true), (z.ZaporednaStevilka, z.SkupniPrometBruto, z.SteviloRacunov, z.SteviloStornacij, z.JeSinhronizirano));
         Assert.Equal((7.00m, 4.50m, 11.50m), (ddv!.Skupaj22, ddv.Skupaj95, ddv.SkupajBruto));
         Assert.Equal(new[] { ("Gotovina", 8.00m), ("Kartica", 3.50m) },
             (await db.GetZakljucekNacinePlacilAsync(z.LocalID)).Select(n => (n.NazivNacinaPlacila!, n.PrometBruto)).OrderBy(n => n.Item1));
-        Assert.Equal(new[] { ("Ana Novak", 8.00m), ("Marko Kranjc", 3.50m) },
-            (await db.GetZakljucekNatakarjeAsync(z.LocalID)).Select(n => (n.ImeNatakarja, n.PrometBruto)).OrderBy(n => n.Item1));
+        Assert.Equal(new[] { ("Ana Novak", 1, 8.00m), ("Marko Kranjc", 2, 3.50m) },
+            (await db.GetZakljucekNatakarjeAsync(z.LocalID)).Select(n => (n.ImeNatakarja, n.UporabnikID, n.PrometBruto)).OrderBy(n => n.Item1));
         Assert.Contains("Zaključek št. 1", s.Show());
     }
 
@@ -70,7 +71,7 @@ public class ClosingAndReportsTests
     {
         await using var app = await TestApp.StartAsync();
         var db = app.Get<ILocalDbService>();
-        await app.IssueReceiptAsync("Ana Novak", 1, Juha);
+        await app.IssueReceiptAsync("Marko Kranjc", 1, Juha);
         await db.SaveNastavitevAsync("TihiZakljucekEnabled", enabled.ToString());
         await db.SaveNastavitevAsync("TihiZakljucekTime", DateTime.Now.ToString("HH:mm"));
 
@@ -80,6 +81,7 @@ public class ClosingAndReportsTests
         var zakljucki = await db.GetZakljuckiAsync();
         Assert.Equal(enabled ? 1 : 0, zakljucki.Count);
         if (enabled) Assert.Equal((true, 1, 4.50m), (zakljucki[0].JeAvtomatsko, zakljucki[0].ZaporednaStevilka, zakljucki[0].SkupniPrometBruto));
+        if (enabled) Assert.Equal(2, (await db.GetZakljucekNatakarjeAsync(zakljucki[0].LocalID)).Single().UporabnikID);
     }
 
     [Fact]

@@ -125,6 +125,11 @@ public class OrderingTests : IDisposable
         Assert.Equal("Gost čaka", narocilo.Opomba);
         Assert.Equal(new[] { (1m, ""), (2m, "dobro pečeno") }, postavke.Select(p => (p.Kolicina, p.Opomba ?? "")));
         Assert.Contains("* dobro pečeno", Jobs(_kuhinja, 1).Single());
+
+        s.Tap("T1").Tap("+").Tap("NAROČILO").Answer("OK");          // ena od dveh vrstic zrezka +1
+        var kuhinja = Jobs(_kuhinja, 3);
+        Assert.Equal(2, kuhinja.Count);
+        Assert.Contains("Povečano: +1 x Dunajski zrezek", kuhinja[1]);
     }
 
     [Fact]
@@ -138,7 +143,7 @@ public class OrderingTests : IDisposable
         Assert.Empty(await db.GetAllNarocilaAsync());
 
         Add(s, "Hrana", "Goveja juha");
-        Add(s, "Pijača", "Pivo 0,5 l").Tap("NAROČILO");
+        Add(s, "Pijača", "Pivo 0,5 l").Tap("NAROČILO").Tap("NAROČILO");   // drugi dotik med pošiljanjem
         Assert.Contains("natisnjeno in poslano na strežnik", s.Dialogs.Single().Message);
         s.Answer("OK");
 
@@ -163,6 +168,12 @@ public class OrderingTests : IDisposable
         Assert.Contains("Povečano: +1 x Pivo 0,5 l", sprememba);
         Assert.DoesNotContain("Goveja juha", sprememba);
         Assert.Single(_kuhinja.Jobs);
+
+        var postavke = await db.GetNarociloPostavkeAsync(narocilo.LocalID);  // predjed, kot jo prenese strežnik
+        postavke.ForEach(p => p.JePredjed = p.ArtikelNaziv == "Goveja juha");
+        await db.SaveNarociloPostavkeAsync(narocilo.LocalID, postavke);
+        s.Tap("T1").Tap("PLAČILO");                                    // nespremenjeno naročilo ostane natisnjeno
+        Assert.True((await db.GetNarociloAsync(narocilo.LocalID))!.JeNatisnjeno);
     }
 
     [Theory]
@@ -215,7 +226,7 @@ public class OrderingTests : IDisposable
         Assert.Contains("je že dodan", s.Answer("OK").Tap("Dodaj plačilo").Dialogs.Single().Message);
         s.Answer("OK").Tap("Kartica").Tap("Dodaj plačilo").Answer("9");
         Assert.Contains("ne sme biti večji od preostanka", s.Dialogs.Single().Message);
-        s.Answer("OK").Tap("Dodaj plačilo").Answer("2,30").Tap("✓");
+        s.Answer("OK").Tap("Dodaj plačilo").Answer("2,30").Tap("✓").Tap("✓");   // drugi dotik med zaključevanjem
 
         var racun = Assert.Single(await db.GetPosRacuniAsync());
         Assert.Equal($"Račun {racun.StevilkaRacuna} je zaključen in natisnjen.", s.Dialogs.Single().Message);

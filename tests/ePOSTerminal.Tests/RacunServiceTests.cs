@@ -37,7 +37,7 @@ public class RacunServiceTests : IAsyncLifetime
     {
         PoslovalnicaID = 1, BlagajnaID = 1, DelavecID = 1, DelavecIme = "Ana Novak", TotalZnesek = 18.40m,
         Postavke = { new CartItem { ArtikelID = 2, Naziv = "Dunajski zrezek", Kolicina = 1, Cena = 14.90m, StopnjaDDV = 9.5m },
-                     new CartItem { ArtikelID = 7, Naziv = "Pivo 0,5 l", Kolicina = 1, Cena = 3.50m, StopnjaDDV = 22m } },
+                     new CartItem { ArtikelID = 7, Naziv = "Pivo 0,5 l", Kolicina = 1, Cena = 3.50m, Artikel = new ArtikelDTO { ArtikelID = 7, Naziv = "Pivo 0,5 l", ProdajnaCena = 3.50m, StopnjaDDV = 22m } } },
         Placila = { new PlaciloItem { NacinPlacilaID = 1, NacinPlacilaNaziv = "Gotovina", Znesek = 20m } }
     });
 
@@ -55,7 +55,8 @@ public class RacunServiceTests : IAsyncLifetime
         Assert.Equal($"1-1-{DateTime.Now.Year % 100:D2}-000001", rezultat.StevilkaRacuna);
         Assert.Equal((rezultat.PosRacunID, true, rezultat.StevilkaRacuna), (racun.PosRacunID, racun.JeSinhronizirano, racun.StevilkaRacuna));
         Assert.Equal((rezultat.StevilkaRacuna, 18.40), (naStrezniku.Data!.StevilkaRacuna, naStrezniku.Data.ZnesekSkupaj));
-        Assert.Equal(2, (await _data.Db.GetPosRacunPostavkeAsync(racun.LocalID)).Count);
+        Assert.Equal(new[] { 9.5m, 22m }, (await _data.Db.GetPosRacunPostavkeAsync(racun.LocalID)).Select(p => p.StopnjaDDV));
+        Assert.Equal(new[] { 9.5m, 22m }, (await _api.GetPosRacunDetailAsync(racun.PosRacunID!.Value)).Data!.Postavke!.Select(p => p.StopnjaDDV));
         Assert.Equal(20m, Assert.Single(await _data.Db.GetPosRacunPlacilaAsync(racun.LocalID)).Znesek);
         Assert.Equal("CakaNaFurs", racun.FursStatus);
         Assert.Contains(rezultat.StevilkaRacuna!, besedilo);

@@ -31,18 +31,18 @@ public class RawPrintTransportTests
     }
 
     [Fact]
-    public async Task SendAsync_Bluetooth_FindsTheBondedPrinterByName()
+    public async Task SendAsync_Bluetooth_FindsTheBondedPrinterByName_TheExactNameFirst()
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
         var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        Environment.SetEnvironmentVariable("EPOSTERMINAL_BT_PRINTERS", $"Kuhinja BT|00:11:22:33:44:55|{port}");
+        Environment.SetEnvironmentVariable("EPOSTERMINAL_BT_PRINTERS", $"Kuhinja|00:11:22:33:44:66|{TestApp.FreePort()};Kuhinja BT|00:11:22:33:44:55|{port}");
         var receive = ReceiveOneAsync(listener);
 
         var printers = await RawPrintTransport.GetBondedBluetoothPrintersAsync();
         var ok = await RawPrintTransport.SendAsync("Kuhinja BT", new byte[] { 1, 2, 3 }, "Bluetooth");
 
-        Assert.Equal("Kuhinja BT (00:11:22:33:44:55)", Assert.Single(printers).DisplayName);
+        Assert.Equal("Kuhinja BT (00:11:22:33:44:55)", printers[1].DisplayName);
         Assert.True(ok, RawPrintTransport.LastError);
         Assert.Equal(new byte[] { 1, 2, 3 }, await receive.WaitAsync(TimeSpan.FromSeconds(10)));
         listener.Stop();

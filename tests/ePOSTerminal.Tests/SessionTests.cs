@@ -18,6 +18,9 @@ public class SessionTests
 
         Assert.IsType<MenuPage>(s.Page);
         Assert.Contains("Bar Obala | Blagajna šank", s.Show());
+        Assert.IsType<MenuPage>(s.Back().Tap("✓").Page);                 // nazaj na izbiro: ✓ spet odpre meni
+        s.Back().Back().Type("Geslo", "demo123").Tap("Prijava");            // nazaj na prijavo: ponovna prijava spet odpre meni
+        Assert.IsType<MenuPage>(s.Page);
         var prijava = await app.Get<ILocalDbService>().GetPrijavaAsync();
         Assert.Equal((2, 3), (prijava!.PoslovalnicaID, prijava.BlagajnaID));
         Assert.Equal(("Slovenija", "Ljubljana"), (prijava.DrzavaPodjetja, prijava.KrajPodjetja)); // company data for the receipt and FURS

@@ -40,6 +40,7 @@ public class SettingsTests
         Assert.Equal("Zelena", await app.Get<ILocalDbService>().GetNastavitevAsync("Tema"));
         Assert.Equal("#E8F8F5", s.Page!.BackgroundColor!.ToArgbHex());
         Assert.Equal("#E8F8F5", s.Tap("CloseBtn").Page!.BackgroundColor!.ToArgbHex());
+        Assert.Equal("#E8F8F5", ((Microsoft.Maui.Controls.ContentPage)s.Page).Content!.BackgroundColor!.ToArgbHex());   // ozadje prejšnje teme ne ostane
     }
 
     [Fact]

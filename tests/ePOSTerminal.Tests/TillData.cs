@@ -24,7 +24,7 @@ internal static class TillData
         var nacin = nacinPlacilaId == 1 ? "Gotovina" : "Kartica";
         var rezultat = await app.Get<IRacunService>().CreateAndSendRacunAsync(new RacunData
         {
-            PoslovalnicaID = prijava!.PoslovalnicaID ?? 0, BlagajnaID = prijava.BlagajnaID ?? 0, DelavecID = 1, DelavecIme = waiter, TotalZnesek = skupaj,
+            PoslovalnicaID = prijava!.PoslovalnicaID ?? 0, BlagajnaID = prijava.BlagajnaID ?? 0, DelavecID = waiter == "Marko Kranjc" ? 2 : 1, DelavecIme = waiter, TotalZnesek = skupaj,
             Postavke = artikli.Select(a => new CartItem { ArtikelID = a.Id, Naziv = a.Naziv, Kolicina = 1, Cena = a.Cena, StopnjaDDV = a.Ddv }).ToList(),
             Placila = { new PlaciloItem { NacinPlacilaID = nacinPlacilaId, NacinPlacilaNaziv = nacin, Naziv = nacin, Znesek = skupaj } }
         });

@@ -1,4 +1,5 @@
 using BrileNix.Pages;
+using LorlaNex.Models.LocalCache;
 using LorlaNex.Services;
 using Microsoft.Maui.StandIn;
 
@@ -38,6 +39,7 @@ public class WorkerAndArchiveTests
         Pin(s.Tap("⌫"), pin);
         Assert.IsType(opened, s.Page);
         Assert.Equal(ime, await db.GetNastavitevAsync("CurrentDelavecIme"));
+        Assert.IsType<DelavecLoginPage>(s.Back().Tap("✓").Page);          // vneseni PIN ne ostane za naslednjega
     }
 
     [Fact]
@@ -68,6 +70,8 @@ public class WorkerAndArchiveTests
         using var printer = new TestPrinter();
         await app.UseReceiptPrinterAsync(printer);
         var racun = await app.IssueReceiptAsync("Ana Novak", 1, Juha);
+        racun.DatumIzdaje = DateTime.Today.AddDays(-3).AddHours(12);
+        await app.Get<ILocalDbService>().SavePosRacunAsync(racun);
         printer.WaitForJob(1);
         if (!printerOn) printer.Dispose();
 
@@ -76,7 +80,9 @@ public class WorkerAndArchiveTests
         var kopije = (await app.Get<ILocalDbService>().GetPosRacunAsync(racun.LocalID))!.Kopije;
         if (printerOn)
         {
-            Assert.Contains(racun.StevilkaRacuna, printer.WaitForJob(2));
+            var kopija = printer.WaitForJob(2);
+            Assert.Contains(racun.StevilkaRacuna, kopija);
+            Assert.Contains($"{racun.DatumIzdaje:dd.MM.yyyy} 12:00:00", kopija);   // datum izvirnega računa
             Assert.Contains("Kopija računa je poslana na tiskalnik.", s.Show());
         }
         else Assert.Contains("Tisk ni uspel", s.Show());
@@ -90,13 +96,18 @@ public class WorkerAndArchiveTests
         var db = app.Get<ILocalDbService>();
         var api = app.Get<IApiService>();
         var racun = await app.IssueReceiptAsync("Ana Novak", 1, Juha, Pivo);
+        await db.SavePosRacunAsync(new PosRacunLokalno                     // storno računa druge poslovalnice, katerega številka vsebuje našo
+        {
+            PoslovalnicaID = 11, BlagajnaID = 1, StevilkaRacuna = "11-1-26-000009", Status = "Stornirano",
+            Opomba = "Storno računa: 1" + racun.StevilkaRacuna, DatumIzdaje = DateTime.Today.AddMonths(-2)
+        });
         var s = app.Screen.Tap("ARHIV").Tap("↩");
         Assert.Contains($"Storniram račun {racun.StevilkaRacuna}?", s.Show());
 
         s.Answer("Storno");
 
         var racuni = await db.GetPosRacuniAsync();
-        var storno = racuni.Single(r => r.LocalID != racun.LocalID);
+        var storno = racuni.Single(r => r.LocalID != racun.LocalID && r.PoslovalnicaID == racun.PoslovalnicaID);
         Assert.Equal(("Stornirano", -8.00m), (storno.Status, storno.ZnesekSkupaj));
         Assert.Equal("Stornirano", racuni.Single(r => r.LocalID == racun.LocalID).Status);
         Assert.Equal(-8.00, (await api.GetPosRacunAsync(storno.PosRacunID!.Value)).Data!.ZnesekSkupaj);
@@ -105,7 +116,7 @@ public class WorkerAndArchiveTests
 
         Assert.Contains("je že storniran", s.Tap("↩").Show());
         s.Answer("OK");
-        Assert.Equal(2, (await db.GetPosRacuniAsync()).Count);
+        Assert.Equal(3, (await db.GetPosRacuniAsync()).Count);
     }
 
     [Fact]
@@ -114,7 +125,9 @@ public class WorkerAndArchiveTests
         await using var app = await TestApp.StartAsync();
         var db = app.Get<ILocalDbService>();
         var racun = await app.IssueReceiptAsync("Ana Novak", 1, Juha);
-        var s = app.Screen.Tap("ARHIV").Tap("👤+").Answer("Mlin d.o.o.");
+        var s = app.Screen.Tap("ARHIV").Tap("👤+");
+        Assert.Null(s.Dialogs.Single().Destruction);                       // brez gumba, ki ga stran ne zahteva
+        s.Answer("Mlin d.o.o.");
         Assert.Equal(2, (await db.GetPosRacunAsync(racun.LocalID))!.StrankaID);
         Assert.Contains("Stranka dodana: Mlin d.o.o.", s.Show());
 

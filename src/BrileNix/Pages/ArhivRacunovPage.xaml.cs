@@ -119,7 +119,7 @@ public partial class ArhivRacunovPage : PosContentPage
         }
 
         var racuni = await _localDb.GetPosRacuniAsync(null, null);
-        if (racuni.Any(r => string.Equals(r.Status, "Stornirano", StringComparison.OrdinalIgnoreCase) && !string.IsNullOrWhiteSpace(r.Opomba) && r.Opomba!.Contains(original.StevilkaRacuna, StringComparison.OrdinalIgnoreCase)))
+        if (racuni.Any(r => string.Equals(r.Status, "Stornirano", StringComparison.OrdinalIgnoreCase) && !string.IsNullOrWhiteSpace(r.Opomba) && r.Opomba!.Split(new[] { ' ', '\n' }, StringSplitOptions.RemoveEmptyEntries).Contains(original.StevilkaRacuna, StringComparer.OrdinalIgnoreCase)))
         {
             await DisplayAlert("Storno", "Ta račun je že storniran.", "OK");
             return;
@@ -149,6 +149,7 @@ public partial class ArhivRacunovPage : PosContentPage
         }
 
         var izbire = stranke.Take(80).Select(s => new StrankaIzbira(s.StrankaID, NazivStranke(s))).ToList();
+        izbire = izbire.Select(x => izbire.Count(y => y.Naziv == x.Naziv) > 1 ? x with { Naziv = $"{x.Naziv} ({x.StrankaID})" } : x).ToList();
         var selected = await DisplayActionSheet("Izberi stranko", "Prekliči", null, izbire.Select(x => x.Naziv).ToArray());
         var stranka = izbire.FirstOrDefault(x => x.Naziv == selected);
         if (stranka == null) return;

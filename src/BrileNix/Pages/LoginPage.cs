@@ -212,6 +212,7 @@ public sealed class LoginPage : ContentPage
             await ApplySavedSelectionAsync(_prijava);
             await _localDb.SavePrijavaAsync(_prijava);
             await _localDb.SaveNastavitevAsync("ZadnjiEmail", _emailEntry.Text.Trim());
+            _navigated = false;
 
             if (_prijava.PoslovalnicaID.HasValue && _prijava.BlagajnaID.HasValue)
             {

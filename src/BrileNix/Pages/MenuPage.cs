@@ -257,7 +257,7 @@ public sealed class MenuPage : ContentPage
     {
         if (_syncService.IsNarocilaSyncRunning)
         {
-            _offlineCount.Text = LocalizationService.GetString("Sinhroniziraj naročila");
+            _offlineCount.Text = ThemeService.TranslateLiteral("Sinhroniziraj naročila");
             _offlineCount.TextColor = Color.FromArgb("#2563EB");
             return;
         }
@@ -287,6 +287,7 @@ public sealed class MenuPage : ContentPage
         if (!await DisplayAlert("Odjava", "Ali se želiš odjaviti?", "Da", "Ne")) return;
         try { _kdsNotificationService.Stop(); await _apiService.LogoutAsync(); await _localDb.ClearPrijavaAsync(); }
         catch { _kdsNotificationService.Stop(); await _localDb.ClearPrijavaAsync(); }
+        LocalizationService.OnLanguageChanged -= NaloziPrevedeneStringe;
         var loginPage = ActivatorUtilities.CreateInstance<LoginPage>(_services);
         if (Window != null)
         {

@@ -11,6 +11,7 @@ public partial class NastavitvePage : PosContentPage
 	private readonly ISyncService _syncService;
 	private bool _loaded;
 	private bool _phoneLayout;
+	private bool _polnimFiltre;
 	private List<Prostor> _prostori = new();
 	private List<Miza> _mize = new();
 	private List<ProizvodnoMestoCache> _mesta = new();

@@ -19,6 +19,7 @@ public partial class PlaciloPage : PosContentPage
     private List<NarociloPostavkaLokalno> _postavke = new();
     private int? _strankaId;
     private bool _placiloPhoneLayout;
+    private bool _zakljucujem;
 
     public PlaciloPage(ILocalDbService localDb, IRacunService racunService, IPrintService printService, ISyncService syncService)
     {
@@ -223,128 +224,137 @@ public partial class PlaciloPage : PosContentPage
 
     private async void ZakljuciPlacilo_Click(object sender, EventArgs e)
     {
-        if (_narocilo == null || _narociloLocalId == null || _postavke.Count == 0)
+        if (_zakljucujem) return;
+        _zakljucujem = true;
+        try
         {
-            await DisplayAlert("Plačilo", "Ni aktivnega naročila za plačilo.", "OK");
-            return;
-        }
-
-        if (_placila.Count == 0)
-        {
-            await DisplayAlert("Plačilo", "Dodaj vsaj en način plačila.", "OK");
-            return;
-        }
-
-        var placanoSkupaj = _placila.Sum(x => x.Znesek);
-        if (placanoSkupaj < _skupaj)
-        {
-            await DisplayAlert("Plačilo", $"Plačano je premalo. Manjka: {_skupaj - placanoSkupaj:F2} EUR", "OK");
-            return;
-        }
-
-        if (placanoSkupaj > _skupaj)
-        {
-            await DisplayAlert("Plačilo", $"Plačila ne smejo biti večja od zneska računa ({_skupaj:F2} EUR).", "OK");
-            return;
-        }
-
-        await NatisniNarociloPredRacunomAsync();
-
-        var syncOpozorilo = "";
-        var syncResult = await _syncService.SyncNarocilaAsync();
-        if (!syncResult.Success)
-        {
-            syncOpozorilo = syncResult.ErrorMessage ?? syncResult.Message ?? "API naročila ni dosegljiv.";
-            StatusText.Text = "Naročilo je lokalno shranjeno. API napaka: " + syncOpozorilo;
-        }
-
-        var prijava = await _localDb.GetPrijavaAsync();
-        var delavecId = _narocilo.DelavecID ?? TryParseNullable(await _localDb.GetNastavitevAsync("CurrentDelavecID"));
-        if (delavecId == null || delavecId <= 0)
-        {
-            await DisplayAlert("Plačilo", "DelavecID je obvezen. Prijavi natakarja in poskusi znova.", "OK");
-            return;
-        }
-
-        var data = new RacunData
-        {
-            PoslovalnicaID = prijava?.PoslovalnicaID ?? _narocilo.PoslovalnicaID,
-            BlagajnaID = prijava?.BlagajnaID ?? _narocilo.BlagajnaID,
-            MizaID = _narocilo.MizaID,
-            MizaOznaka = _narocilo.MizaOznaka,
-            DelavecID = delavecId,
-            DelavecIme = _narocilo.DelavecIme,
-            TotalZnesek = _skupaj,
-            Popust = 0,
-            StrankaID = _strankaId,
-            Opomba = _narocilo.Opomba ?? "",
-            Postavke = _postavke.Select(p => new CartItem
+            if (_narocilo == null || _narociloLocalId == null || _postavke.Count == 0)
             {
-                ArtikelID = p.ArtikelID,
-                Naziv = p.ArtikelNaziv,
-                Kolicina = p.Kolicina,
-                Cena = p.Cena,
-                StopnjaDDV = p.StopnjaDDV,
-                PopustProcent = p.Popust,
-                Opomba = p.Opomba ?? "",
-                ProizvodnoMestoID = p.ProizvodnoMestoID,
-                Artikel = new ArtikelDTO
+                await DisplayAlert("Plačilo", "Ni aktivnega naročila za plačilo.", "OK");
+                return;
+            }
+
+            if (_placila.Count == 0)
+            {
+                await DisplayAlert("Plačilo", "Dodaj vsaj en način plačila.", "OK");
+                return;
+            }
+
+            var placanoSkupaj = _placila.Sum(x => x.Znesek);
+            if (placanoSkupaj < _skupaj)
+            {
+                await DisplayAlert("Plačilo", $"Plačano je premalo. Manjka: {_skupaj - placanoSkupaj:F2} EUR", "OK");
+                return;
+            }
+
+            if (placanoSkupaj > _skupaj)
+            {
+                await DisplayAlert("Plačilo", $"Plačila ne smejo biti večja od zneska računa ({_skupaj:F2} EUR).", "OK");
+                return;
+            }
+
+            await NatisniNarociloPredRacunomAsync();
+
+            var syncOpozorilo = "";
+            var syncResult = await _syncService.SyncNarocilaAsync();
+            if (!syncResult.Success)
+            {
+                syncOpozorilo = syncResult.ErrorMessage ?? syncResult.Message ?? "API naročila ni dosegljiv.";
+                StatusText.Text = "Naročilo je lokalno shranjeno. API napaka: " + syncOpozorilo;
+            }
+
+            var prijava = await _localDb.GetPrijavaAsync();
+            var delavecId = _narocilo.DelavecID ?? TryParseNullable(await _localDb.GetNastavitevAsync("CurrentDelavecID"));
+            if (delavecId == null || delavecId <= 0)
+            {
+                await DisplayAlert("Plačilo", "DelavecID je obvezen. Prijavi natakarja in poskusi znova.", "OK");
+                return;
+            }
+
+            var data = new RacunData
+            {
+                PoslovalnicaID = prijava?.PoslovalnicaID ?? _narocilo.PoslovalnicaID,
+                BlagajnaID = prijava?.BlagajnaID ?? _narocilo.BlagajnaID,
+                MizaID = _narocilo.MizaID,
+                MizaOznaka = _narocilo.MizaOznaka,
+                DelavecID = delavecId,
+                DelavecIme = _narocilo.DelavecIme,
+                TotalZnesek = _skupaj,
+                Popust = 0,
+                StrankaID = _strankaId,
+                Opomba = _narocilo.Opomba ?? "",
+                Postavke = _postavke.Select(p => new CartItem
                 {
                     ArtikelID = p.ArtikelID,
                     Naziv = p.ArtikelNaziv,
-                    ProdajnaCena = p.Cena,
-                    StopnjaDDV = p.StopnjaDDV
-                }
-            }).ToList(),
-            Placila = _placila.Select(p => new PlaciloItem
+                    Kolicina = p.Kolicina,
+                    Cena = p.Cena,
+                    StopnjaDDV = p.StopnjaDDV,
+                    PopustProcent = p.Popust,
+                    Opomba = p.Opomba ?? "",
+                    ProizvodnoMestoID = p.ProizvodnoMestoID,
+                    Artikel = new ArtikelDTO
+                    {
+                        ArtikelID = p.ArtikelID,
+                        Naziv = p.ArtikelNaziv,
+                        ProdajnaCena = p.Cena,
+                        StopnjaDDV = p.StopnjaDDV
+                    }
+                }).ToList(),
+                Placila = _placila.Select(p => new PlaciloItem
+                {
+                    NacinPlacilaID = p.NacinPlacilaID,
+                    Naziv = p.Naziv,
+                    NacinPlacilaNaziv = p.Naziv,
+                    ReferencnaStevilka = p.ReferencnaStevilka,
+                    Znesek = p.Znesek
+                }).ToList()
+            };
+
+            var result = await _racunService.CreateAndSendRacunAsync(data);
+            if (!result.Success)
             {
+                await DisplayAlert("Plačilo", $"Napaka pri zaključku računa: {result.ErrorMessage}", "OK");
+                return;
+            }
+
+            await _localDb.SaveNarociloPlacilaAsync(_narociloLocalId.Value, _placila.Select(p => new NarociloPlaciloLokalno
+            {
+                NarociloLocalID = _narociloLocalId.Value,
                 NacinPlacilaID = p.NacinPlacilaID,
-                Naziv = p.Naziv,
                 NacinPlacilaNaziv = p.Naziv,
+                Znesek = p.Znesek,
                 ReferencnaStevilka = p.ReferencnaStevilka,
-                Znesek = p.Znesek
-            }).ToList()
-        };
+                DatumPlacila = DateTime.Now
+            }).ToList());
 
-        var result = await _racunService.CreateAndSendRacunAsync(data);
-        if (!result.Success)
-        {
-            await DisplayAlert("Plačilo", $"Napaka pri zaključku računa: {result.ErrorMessage}", "OK");
-            return;
+            if (_narocilo.MizaID != null)
+            {
+                await _localDb.UpdateMizaStatusAsync(_narocilo.MizaID.Value, "Prosto");
+            }
+
+            await _localDb.DeleteNastavitevAsync("CurrentNarociloID");
+            await _localDb.DeleteNastavitevAsync("CurrentStrankaID");
+            await _localDb.DeleteNastavitevAsync("CurrentStrankaNaziv");
+            await _localDb.DeleteNastavitevAsync("CurrentCenovnaSkupinaID");
+
+            var poruka = $"Račun {result.StevilkaRacuna} je zaključen in natisnjen.";
+            if (!string.IsNullOrWhiteSpace(syncOpozorilo))
+            {
+                poruka += $"\n\nNaročilo/API bo sinhronizirano kasneje. Napaka: {syncOpozorilo}";
+            }
+            if (!string.IsNullOrWhiteSpace(result.ErrorMessage))
+            {
+                poruka += $"\n\nRačun/API bo sinhroniziran kasneje. Napaka: {result.ErrorMessage}";
+            }
+
+            await DisplayAlert("Plačilo", poruka, "OK");
+            await ReturnToTableSelectionAsync();
         }
-
-        await _localDb.SaveNarociloPlacilaAsync(_narociloLocalId.Value, _placila.Select(p => new NarociloPlaciloLokalno
+        finally
         {
-            NarociloLocalID = _narociloLocalId.Value,
-            NacinPlacilaID = p.NacinPlacilaID,
-            NacinPlacilaNaziv = p.Naziv,
-            Znesek = p.Znesek,
-            ReferencnaStevilka = p.ReferencnaStevilka,
-            DatumPlacila = DateTime.Now
-        }).ToList());
-
-        if (_narocilo.MizaID != null)
-        {
-            await _localDb.UpdateMizaStatusAsync(_narocilo.MizaID.Value, "Prosto");
+            _zakljucujem = false;
         }
-
-        await _localDb.DeleteNastavitevAsync("CurrentNarociloID");
-        await _localDb.DeleteNastavitevAsync("CurrentStrankaID");
-        await _localDb.DeleteNastavitevAsync("CurrentStrankaNaziv");
-        await _localDb.DeleteNastavitevAsync("CurrentCenovnaSkupinaID");
-
-        var poruka = $"Račun {result.StevilkaRacuna} je zaključen in natisnjen.";
-        if (!string.IsNullOrWhiteSpace(syncOpozorilo))
-        {
-            poruka += $"\n\nNaročilo/API bo sinhronizirano kasneje. Napaka: {syncOpozorilo}";
-        }
-        if (!string.IsNullOrWhiteSpace(result.ErrorMessage))
-        {
-            poruka += $"\n\nRačun/API bo sinhroniziran kasneje. Napaka: {result.ErrorMessage}";
-        }
-
-        await DisplayAlert("Plačilo", poruka, "OK");
-        await ReturnToTableSelectionAsync();
     }
 
     private async void Preklici_Click(object sender, EventArgs e)

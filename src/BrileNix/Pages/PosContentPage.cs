@@ -105,7 +105,7 @@ public abstract class PosContentPage : ContentPage
         T(destruction),
         buttons.Select(T).ToArray());
 
-    private static string T(string? value) => string.IsNullOrWhiteSpace(value) ? value ?? "" : ThemeService.TranslateLiteral(value);
+    private static string? T(string? value) => string.IsNullOrWhiteSpace(value) ? value : ThemeService.TranslateLiteral(value);
 
     protected static Button SmallButton(string text) => new()
     {

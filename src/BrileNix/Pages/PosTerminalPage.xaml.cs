@@ -34,6 +34,7 @@ public partial class PosTerminalPage : PosContentPage
     private string _mizaOznaka = "-";
     private string _narociloOpomba = "";
     private bool _dataLoaded;
+    private bool _posiljam;
 
     public PosTerminalPage(ILocalDbService localDb, IPrintService printService, ISyncService syncService)
     {
@@ -619,30 +620,39 @@ public partial class PosTerminalPage : PosContentPage
 
     private async void Order_Click(object sender, EventArgs e)
     {
-        if (_cart.Count == 0)
+        if (_posiljam) return;
+        _posiljam = true;
+        try
         {
-            await DisplayAlert("POS", L("Košarica je prazna."), "OK");
-            return;
-        }
+            if (_cart.Count == 0)
+            {
+                await DisplayAlert("POS", L("Košarica je prazna."), "OK");
+                return;
+            }
 
-        var (narocilo, localId) = await SaveCurrentOrderAsync("Poslano");
-        var printResult = await PrintOrderChangesAsync(narocilo, localId);
-        narocilo.Status = "Poslano";
-        if (printResult.Success)
-        {
-            narocilo.JeNatisnjeno = true;
+            var (narocilo, localId) = await SaveCurrentOrderAsync("Poslano");
+            var printResult = await PrintOrderChangesAsync(narocilo, localId);
+            narocilo.Status = "Poslano";
+            if (printResult.Success)
+            {
+                narocilo.JeNatisnjeno = true;
+            }
+            await _localDb.SaveNarociloAsync(narocilo);
+            var syncResult = await _syncService.SyncNarocilaAsync();
+            var message = syncResult.Success
+                ? L("Naročilo je shranjeno, natisnjeno in poslano na strežnik.")
+                : $"{L("Naročilo je shranjeno, sync napaka")}: {(syncResult.ErrorMessage ?? syncResult.Message)}";
+            if (!printResult.Success)
+            {
+                message = $"{L("Naročilo je shranjeno, tisk ni uspel")}: {printResult.Message}";
+            }
+            await DisplayAlert("POS", message, "OK");
+            await ReturnToTableSelectionAsync();
         }
-        await _localDb.SaveNarociloAsync(narocilo);
-        var syncResult = await _syncService.SyncNarocilaAsync();
-        var message = syncResult.Success
-            ? L("Naročilo je shranjeno, natisnjeno in poslano na strežnik.")
-            : $"{L("Naročilo je shranjeno, sync napaka")}: {(syncResult.ErrorMessage ?? syncResult.Message)}";
-        if (!printResult.Success)
+        finally
         {
-            message = $"{L("Naročilo je shranjeno, tisk ni uspel")}: {printResult.Message}";
+            _posiljam = false;
         }
-        await DisplayAlert("POS", message, "OK");
-        await ReturnToTableSelectionAsync();
     }
 
     private async Task<(NarociloLokalno narocilo, int localId)> SaveCurrentOrderAsync(string status)
@@ -715,9 +725,11 @@ public partial class PosTerminalPage : PosContentPage
             var spremenjene = new List<(NarociloPostavkaLokalno Nova, decimal Prejsnja)>();
             var odstranjene = new List<NarociloPostavkaLokalno>();
 
+            var nepovezane = _originalCart.ToList();
             foreach (var nova in _cart)
             {
-                var original = _originalCart.FirstOrDefault(o => o.ArtikelID == nova.ArtikelID);
+                var original = nepovezane.FirstOrDefault(o => o.ArtikelID == nova.ArtikelID && (o.Opomba?.Trim() ?? "") == (nova.Opomba?.Trim() ?? ""));
+                nepovezane.Remove(original!);
                 if (original == null)
                 {
                     nove.Add(nova);
@@ -730,7 +742,7 @@ public partial class PosTerminalPage : PosContentPage
 
             foreach (var original in _originalCart)
             {
-                if (!_cart.Any(c => c.ArtikelID == original.ArtikelID))
+                if (nepovezane.Contains(original))
                 {
                     odstranjene.Add(original);
                 }
@@ -833,6 +845,7 @@ public partial class PosTerminalPage : PosContentPage
             StopnjaDDV = p.StopnjaDDV,
             Status = p.Status,
             Opomba = p.Opomba,
+            JePredjed = p.JePredjed,
             ProizvodnoMestoID = p.ProizvodnoMestoID,
             ZaporednaSt = p.ZaporednaSt
         };

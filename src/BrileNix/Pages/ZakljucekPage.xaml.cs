@@ -91,7 +91,7 @@ public partial class ZakljucekPage : PosContentPage
         var racuni = await _localDb.GetPosRacuniAsync(_od, _do);
         if (!racuni.Any()) throw new InvalidOperationException("Ni računov za izbrano obdobje.");
 
-        var aktivni = racuni.Where(r => r.Status != "Stornirano").ToList();
+        var aktivni = racuni.Where(r => r.Status != "Stornirano" && r.Status != "Storno").ToList();
         var storno = racuni.Where(r => r.Status == "Stornirano" || r.Status == "Storno").ToList();
         if (!aktivni.Any()) throw new InvalidOperationException("Ni aktivnih računov za zaključek.");
 
@@ -186,7 +186,7 @@ public partial class ZakljucekPage : PosContentPage
                 var st = g.Count();
                 return new ZakljucekNatakarjiLokalno
                 {
-                    UporabnikID = prijava?.UporabnikID ?? 0,
+                    UporabnikID = g.First().DelavecID ?? 0,
                     ImeNatakarja = g.Key,
                     PrometBruto = znesek,
                     PrometNeto = znesek * (1 - ddvDelez),

@@ -800,7 +800,11 @@ namespace LorlaNex.Services
         private Task<ApiResponse<T>> Get<T>(string pot) => SendAsync<T>(HttpMethod.Get, pot);
         private Task<ApiResponse<T>> Post<T>(string pot, object? telo = null) => SendAsync<T>(HttpMethod.Post, pot, telo ?? new { });
         private Task<ApiResponse<T>> Put<T>(string pot, object telo) => SendAsync<T>(HttpMethod.Put, pot, telo);
-        private Task<ApiResponse<object>> Delete(string pot) => SendAsync<object>(HttpMethod.Delete, pot);
+        private async Task Delete(string pot)
+        {
+            var odziv = await SendAsync<object>(HttpMethod.Delete, pot);
+            if (!odziv.Success) throw new HttpRequestException(odziv.ErrorMessage);
+        }
 
         // ── Avtentifikacija ───────────────────────────────────────
         public async Task<ApiResponse<LoginResponse>> LoginAsync(string email, string password, int? poslovalnicaId = null)

@@ -217,6 +217,7 @@ return button;
 private void RenderArticles(string? filter)
 {
 _articlesPanel.Clear();
+_articlesPanel.RowDefinitions.Clear();
 var categoryIds = CurrentCategoryIds();
 var query = filter?.Trim() ?? string.Empty;
 var filtered = _items
@@ -261,6 +262,7 @@ button.GestureRecognizers.Add(new TapGestureRecognizer
     })
 });
 
+        if (index % 2 == 0) _articlesPanel.RowDefinitions.Add(new RowDefinition(GridLength.Auto));
         _articlesPanel.Add(button, index % 2, index / 2);
         index++;
     }

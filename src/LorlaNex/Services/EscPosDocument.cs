@@ -172,8 +172,8 @@ public sealed class EscPosDocument
     public EscPosDocument Note(string text)
     {
         const string prefix = "  * ";
-        foreach (var part in Wrap(prefix + text, Columns))
-            Line(part);
+        foreach (var (part, i) in Wrap(text, Columns - prefix.Length).Select((p, i) => (p, i)))
+            Line((i == 0 ? prefix : new string(' ', prefix.Length)) + part);
         return this;
     }
 

@@ -72,9 +72,8 @@ public sealed class KdsNotificationService : IDisposable
             {
                 await ApplyAsync(obvestilo);
                 lastId = Math.Max(lastId, obvestilo.ObvestiloID);
+                await _localDb.SaveNastavitevAsync("KdsObvestilaLastId", lastId.ToString(), "Zadnje prebrano KDS obvestilo");
             }
-
-            await _localDb.SaveNastavitevAsync("KdsObvestilaLastId", lastId.ToString(), "Zadnje prebrano KDS obvestilo");
         }
         catch
         {

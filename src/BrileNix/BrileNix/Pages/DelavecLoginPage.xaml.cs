@@ -77,6 +77,7 @@ public partial class DelavecLoginPage : PosContentPage
                     Aktivno = true,
                     DatumSinhronizacije = DateTime.Now
                 };
+                await _localDb.SaveDelavciAsync(new List<DelavecCache> { delavec });
             }
         }
 
@@ -92,6 +93,8 @@ public partial class DelavecLoginPage : PosContentPage
         await _localDb.SaveNastavitevAsync("CurrentDelavecIme", delavecIme, "Trenutni natakar ime");
         await _localDb.DeleteNastavitevAsync("CurrentNarociloID");
         StatusText.Text = "Prijavljen: " + delavecIme;
+        _pin = "";
+        PinBox.Text = "";
 
         if (bool.TryParse(await _localDb.GetNastavitevAsync("ObveznaMiza", "True"), out var obvezna) && obvezna)
             await Navigation.PushAsync(ActivatorUtilities.CreateInstance<IzberiMizoPage>(_services));

@@ -178,7 +178,7 @@ public class AutoZakljucekService : IDisposable
                     var steviloRacunov = g.Count();
                     return new ZakljucekNatakarjiLokalno
                     {
-                        UporabnikID = prijava.UporabnikID,
+                        UporabnikID = g.First().DelavecID ?? 0,
                         ImeNatakarja = g.Key,
                         PrometBruto = promet,
                         PrometNeto = bruto > 0 ? promet * (1 - (skupajDDV / bruto)) : promet,

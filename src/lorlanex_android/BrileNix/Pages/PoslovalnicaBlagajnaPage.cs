@@ -146,22 +146,33 @@ public sealed class PoslovalnicaBlagajnaPage : ContentPage
 
         _continueButton.IsEnabled = false;
 
-        await _localDb.SaveNastavitevAsync("SelectedPoslovalnicaID", poslovalnica.PoslovalnicaID.ToString(), "Privzeta poslovalnica");
-        await _localDb.SaveNastavitevAsync("SelectedPoslovalnicaNaziv", poslovalnica.Naziv, "Privzeta poslovalnica naziv");
-        await _localDb.SaveNastavitevAsync("SelectedBlagajnaID", blagajna.BlagajnaID.ToString(), "Privzeta blagajna");
-        await _localDb.SaveNastavitevAsync("SelectedBlagajnaNaziv", blagajna.Naziv, "Privzeta blagajna naziv");
+        try
+        {
+            await _localDb.SaveNastavitevAsync("SelectedPoslovalnicaID", poslovalnica.PoslovalnicaID.ToString(), "Privzeta poslovalnica");
+            await _localDb.SaveNastavitevAsync("SelectedPoslovalnicaNaziv", poslovalnica.Naziv, "Privzeta poslovalnica naziv");
+            await _localDb.SaveNastavitevAsync("SelectedBlagajnaID", blagajna.BlagajnaID.ToString(), "Privzeta blagajna");
+            await _localDb.SaveNastavitevAsync("SelectedBlagajnaNaziv", blagajna.Naziv, "Privzeta blagajna naziv");
 
-        _prijava.PoslovalnicaID = poslovalnica.PoslovalnicaID;
-        _prijava.PoslovalnicaNaziv = poslovalnica.Naziv;
-        _prijava.BlagajnaID = blagajna.BlagajnaID;
-        _prijava.BlagajnaNaziv = blagajna.Naziv;
-        await _localDb.SavePrijavaAsync(_prijava);
+            _prijava.PoslovalnicaID = poslovalnica.PoslovalnicaID;
+            _prijava.PoslovalnicaNaziv = poslovalnica.Naziv;
+            _prijava.BlagajnaID = blagajna.BlagajnaID;
+            _prijava.BlagajnaNaziv = blagajna.Naziv;
+            await _localDb.SavePrijavaAsync(_prijava);
 
-        await EnsureInitialFursSyncAsync(poslovalnica, blagajna);
-        await EnsureInitialPosRacuniSyncAsync(poslovalnica, blagajna);
+            await EnsureInitialFursSyncAsync(poslovalnica, blagajna);
+            await EnsureInitialPosRacuniSyncAsync(poslovalnica, blagajna);
 
-        var menu = ActivatorUtilities.CreateInstance<MenuPage>(_services, _prijava);
-        await Navigation.PushAsync(menu);
+            var menu = ActivatorUtilities.CreateInstance<MenuPage>(_services, _prijava);
+            await Navigation.PushAsync(menu);
+        }
+        catch (Exception ex)
+        {
+            _statusLabel.Text = "Napaka: " + ex.Message;
+        }
+        finally
+        {
+            _continueButton.IsEnabled = true;
+        }
     }
 
     private async Task EnsureInitialPosRacuniSyncAsync(PoslovalnicaDTO poslovalnica, BlagajnaDTO blagajna)
