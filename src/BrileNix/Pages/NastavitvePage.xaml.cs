@@ -1,8 +1,0 @@
-using ESCPOS_NET.Emitters;
-
-namespace BrileNix.Pages
-{
-    public partial class NastavitvePage : PosContentPage
-    {
-    }
-}
