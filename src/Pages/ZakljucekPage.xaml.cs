@@ -76,7 +76,7 @@ public partial class ZakljucekPage : PosContentPage
         StatusText.Text = ok ? "Zaključek je poslan na tiskalnik." : "Tisk ni uspel: " + RawPrintTransport.LastError;
     }
 
-    private async void Button_Click(object? sender, EventArgs e) => await Navigation.PopAsync();
+    private async void Exit_Click(object? sender, EventArgs e) => await Navigation.PopAsync();
 
     private void OsveziDatume()
     {
