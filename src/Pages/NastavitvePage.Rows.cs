@@ -21,11 +21,11 @@ public partial class NastavitvePage : PosContentPage
             await LoadMizeAsync();
         }
     }
-    private async void OnBrisiArtikelMestoClicked(object sender, EventArgs e)
+    private async void OnBrisiPovezavoClicked(object sender, EventArgs e)
     {
-        if ((sender as Button)?.CommandParameter is int artikelMestoID)
+        if ((sender as Button)?.CommandParameter is int povezavaId)
         {
-            await _localDb.DeleteProizvodnoMestoTiskalnikAsync(artikelMestoID);
+            await _localDb.DeleteProizvodnoMestoTiskalnikAsync(povezavaId);
             await OsveziPovezaveGridAsync();
         }
     }
