@@ -42,7 +42,7 @@ public partial class PosTerminalPage : PosContentPage
         _printService = printService;
         _syncService = syncService;
         InitializeComponent();
-        _podKategorijePanel = (HorizontalStackLayout)FindByName("PodKategorijePanel");
+        _podKategorijePanel = PodKategorijePanel;
         SizeChanged += (_, _) => { };
     }
 
@@ -201,7 +201,6 @@ public partial class PosTerminalPage : PosContentPage
 
     private List<SkupinaArtiklovProdajnaCache> SkupineForCategory(int? parentid)
     {
-        var parents = CategoryFilterIds(parentid);
         return _allCategories
             .Where(a => a.ParentID == parentid)
             .OrderBy(a => a.Naziv)
