@@ -162,8 +162,7 @@ public sealed class PoslovalnicaBlagajnaPage : ContentPage
             await EnsureInitialFursSyncAsync(poslovalnica, blagajna);
             await EnsureInitialPosRacuniSyncAsync(poslovalnica, blagajna);
 
-            var menu = ActivatorUtilities.CreateInstance<MenuPage>(_services, _prijava);
-            await Navigation.PushAsync(menu);
+            await Navigation.PushAsync(ActivatorUtilities.CreateInstance<MenuPage>(_services, _prijava));
         }
         catch (Exception ex)
         {
