@@ -30,11 +30,11 @@ namespace LorlaNex.Services
         Task<ArtikelCache?> GetArtikelByIdAsync(int artikelId);
         Task<List<ArtikelCache>> SearchArtikliAsync(string searchText);
 
-        // ==================== ÅœKODE ====================
+        // ==================== ČRTNE KODE ====================
         Task SaveCrtneKodeAsync(List<CrtnaKodaCache> kode);
         Task<CrtnaKodaCache?> GetCrtnaKodaByEanAsync(string ean);
 
-        // ==================== NAÄŒINI PLAÄŒIL ====================
+        // ==================== NAČINI PLAČIL ====================
         Task SaveNaciniPlacilAsync(List<NacinPlacilaCache> nacini);
         Task<List<NacinPlacilaCache>> GetNaciniPlacilAsync();
 
@@ -111,7 +111,7 @@ namespace LorlaNex.Services
         Task<List<HappyHourArtikelCache>> GetHappyHourArtikliAsync(int happyHourId);
         Task<List<HappyHourBlagajnaCache>> GetHappyHourBlagajneAsync(int happyHourId);
 
-        // ==================== NAROÄŒILA ====================
+        // ==================== NAROČILA ====================
 		Task<int> SaveNarociloAsync(NarociloLokalno narocilo);
         Task<List<NarociloLokalno>> GetAktivnaNarocilaAsync();
         Task<NarociloLokalno?> GetNarociloAsync(int localId);
@@ -127,7 +127,7 @@ namespace LorlaNex.Services
         Task<List<NarociloLokalno>> GetPendingNarocilaAsync();
         Task<List<NarociloLokalno>> GetAllNarocilaAsync();
 
-        // ==================== POS RAÄŒUNI ====================
+        // ==================== POS RAČUNI ====================
         Task<int> SavePosRacunAsync(PosRacunLokalno racun);
         Task SavePosRacunPostavkeAsync(int racunLocalId, List<PosRacunPostavkaLokalno> postavke);
         Task SavePosRacunPlacilaAsync(int racunLocalId, List<PosRacunPlaciloLokalno> placila);
@@ -137,11 +137,11 @@ namespace LorlaNex.Services
         Task<List<PosRacunLokalno>> GetPendingPosRacuniAsync();
         Task UpdatePosRacunSyncAsync(int localId, int posRacunId, string stevilkaRacuna);
         
-        // Å tevilÄenje raÄunov
+        // Številčenje računov
         Task<string> GetNextStevilkaRacunaAsync(int poslovalnicaId, int blagajnaId);
         Task NastaviStevilcenjeRacunaAsync(int poslovalnicaId, int blagajnaId, int leto, int zadnjaZaporedna);
         
-        // ÄŒitanje postavk in plaÄil
+        // Čitanje postavk in plačil
         Task<List<PosRacunPostavkaLokalno>> GetPosRacunPostavkeAsync(int racunLocalId);
         Task<List<PosRacunPlaciloLokalno>> GetPosRacunPlacilaAsync(int racunLocalId);
 
@@ -165,7 +165,7 @@ namespace LorlaNex.Services
         Task AddOpomboAsync(OpombaPredloga opomba);
         Task DeleteOpomboAsync(int id);
 
-        // ==================== POROÄŒILA / ZAKLJUCKI BLAGAJNE ====================
+        // ==================== POROČILA / ZAKLJUCKI BLAGAJNE ====================
         Task<int> SaveZakljucekAsync(ZakljucekBlagajneLokalno zakljucek);
         Task SaveZakljucekDDVAsync(int zakljucekLocalId, ZakljucekDDVSpecLokalno ddv);
         Task SaveZakljucekNacinePlacilAsync(int zakljucekLocalId, List<ZakljucekNaciniPlacilLokalno> nacini);
@@ -178,7 +178,7 @@ namespace LorlaNex.Services
         Task<List<ZakljucekBlagajneLokalno>> GetPendingZakljuckiAsync();
         Task<int> GetNextZaporednaStevilkaZakljuckaAsync(int poslovalnicaId, int blagajnaId);
 
-        // ==================== INDUSTRIJA - SKLADIÅ ÄŒA, ENOTE MERE ====================
+        // ==================== INDUSTRIJA - SKLADIŠČA, ENOTE MERE ====================
         Task SaveSkladiscaAsync(List<SkladisceCache> skladisca);
         Task<List<SkladisceCache>> GetSkladiscaAsync();
         Task SaveEnoteMereAsync(List<EnotaMereCache> enote);

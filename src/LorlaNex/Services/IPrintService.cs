@@ -3,17 +3,17 @@ using LorlaNex.Models.LocalCache;
 namespace LorlaNex.Services
 {
     /// <summary>
-    /// Service za tiskanje naroÄil in artiklov na kuhinjske tiskalnike
+    /// Service za tiskanje naročil in artiklov na kuhinjske tiskalnike
     /// </summary>
     public interface IPrintService
     {
         /// <summary>
-        /// Natisne celotno naroÄilo za pripravo
+        /// Natisne celotno naročilo za pripravo
         /// </summary>
         Task<PrintResult> PrintNarociloAsync(NarociloLokalno narocilo, List<NarociloPostavkaLokalno> postavke);
         
         /// <summary>
-        /// Natisne posamezen artikel (za dodajanje na obstojeÄe naroÄilo)
+        /// Natisne posamezen artikel (za dodajanje na obstoječe naročilo)
         /// </summary>
         Task<PrintResult> PrintNovArtikelAsync(string miza, string delavec, string artikelNaziv, decimal kolicina, int artikelId, int proizvodnoMestoId = 0);
         

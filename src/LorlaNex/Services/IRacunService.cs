@@ -3,17 +3,17 @@ using LorlaNex.Models;
 namespace LorlaNex.Services
 {
     /// <summary>
-    /// Service za ustvarjanje, tiskanje in transfer raÄunov
+    /// Service za ustvarjanje, tiskanje in transfer računov
     /// </summary>
     public interface IRacunService
     {
         /// <summary>
-        /// Ustvari raÄun, natisne ga in po potrebi poÅ¡lje na centralni sistem
+        /// Ustvari račun, natisne ga in po potrebi pošlje na centralni sistem
         /// </summary>
         Task<RacunResult> CreateAndSendRacunAsync(RacunData data);
         
         /// <summary>
-        /// Natisne kopijo raÄuna
+        /// Natisne kopijo računa
         /// </summary>
         Task<bool> PrintCopyAsync(int posRacunLocalId);
     }

@@ -3,32 +3,32 @@ using LorlaNex.Models;
 namespace LorlaNex.Services
 {
     /// <summary>
-    /// Servis za sinhronizacijo podatkov s centralnim streÅ¾nikom
+    /// Servis za sinhronizacijo podatkov s centralnim strežnikom
     /// </summary>
     public interface ISyncService
     {
         /// <summary>
-        /// Ali se trenutno izvaja sync naroÄil (za prepreÄitev preklapljanja)
+        /// Ali se trenutno izvaja sync naročil (za preprečitev preklapljanja)
         /// </summary>
         bool IsNarocilaSyncRunning { get; }
 
         /// <summary>
-        /// Sinhronizira vsa pending naroÄila na streÅ¾nik
+        /// Sinhronizira vsa pending naročila na strežnik
         /// </summary>
         Task<SyncResult> SyncNarocilaAsync();
 
         /// <summary>
-        /// Sinhronizira vse pending raÄune na streÅ¾nik
+        /// Sinhronizira vse pending račune na strežnik
         /// </summary>
         Task<SyncResult> SyncPosRacuniAsync();
 
         /// <summary>
-        /// Sinhronizira vse pending zakljuÄke blagajne
+        /// Sinhronizira vse pending zaključke blagajne
         /// </summary>
         Task<SyncResult> SyncZakljuckiAsync();
 
         /// <summary>
-        /// Sinhronizira pending raÄune na FURS eFiskalizacija Slovenija
+        /// Sinhronizira pending račune na FURS eFiskalizacija Slovenija
         /// </summary>
         Task<SyncResult> SyncFiskalizacijaSlovenijaAsync(int? poslovalnicaId = null, int? blagajnaId = null);
 
