@@ -229,7 +229,7 @@ namespace LorlaNex.Services
                 var prev = ddvGroups[ddv];
                 ddvGroups[ddv] = (prev.osnova + osnova, prev.ddv + ddvZnesek);
 
-                doc.Line(ReceiptItemWindowsLine(cols, item.Kolicina, naziv, cena, ddv, skupaj));
+                doc.Line(ReceiptItemLine(cols, item.Kolicina, naziv, cena, ddv, skupaj));
                 if (GetPopustZnesek(item) > 0)
                     doc.Line($"  * {ReceiptText(lang, "Discount")} {item.PopustProcent:F1}% (-{GetPopustZnesek(item):N2})");
                 if (!string.IsNullOrWhiteSpace(item.Opomba))
@@ -322,7 +322,7 @@ namespace LorlaNex.Services
             return Fit(ReceiptText(lang, "QtyShort"), 5) + Fit(ReceiptText(lang, "Name"), 21) + Fit(ReceiptText(lang, "Price"), 8) + Fit(ReceiptText(lang, "VatPercent"), 6) + Fit(ReceiptText(lang, "Amount"), 8, true);
         }
 
-        private static string ReceiptItemWindowsLine(int columns, decimal kolicina, string naziv, decimal cena, decimal ddv, decimal znesek)
+        private static string ReceiptItemLine(int columns, decimal kolicina, string naziv, decimal cena, decimal ddv, decimal znesek)
         {
             if (columns < 48)
                 return Fit($"{kolicina:0.##}", 4) +
@@ -562,7 +562,7 @@ namespace LorlaNex.Services
                 }
 
                 // 1) Če storitev / miza ima vezan order, najdi in označi "Placano"
-                int narociloId = 0;
+                int narociloLocalId = 0;
                 NarociloLokalno? narocilo = null;
                 if (data.MizaID.HasValue)
                 {
@@ -573,7 +573,7 @@ namespace LorlaNex.Services
 
                 if (narocilo != null)
                 {
-                    narociloId = narocilo.LocalID;
+                    narociloLocalId = narocilo.LocalID;
                     narocilo.Status = "Placano";
                     narocilo.JePlacano = true;
                     narocilo.JeSinhronizirano = false;
@@ -605,7 +605,7 @@ namespace LorlaNex.Services
                         JeSinhronizirano = false,
                         DatumKreiranja = DateTime.Now
                     };
-                    narociloId = await _localDb.SaveNarociloAsync(narocilo);
+                    narociloLocalId = await _localDb.SaveNarociloAsync(narocilo);
                 }
 
                 // Shrani order postavke (za analitiko)
@@ -613,7 +613,7 @@ namespace LorlaNex.Services
                 {
                     var narociloPostavke = data.Postavke.Select((c, i) => new NarociloPostavkaLokalno
                     {
-                        NarociloLocalID = narociloId,
+                        NarociloLocalID = narociloLocalId,
                         ArtikelID = c.Artikel?.ArtikelID ?? c.ArtikelID,
                         ArtikelNaziv = c.Artikel?.Naziv ?? c.Naziv,
                         Kolicina = c.Kolicina,
@@ -623,7 +623,7 @@ namespace LorlaNex.Services
                         Status = "Placano",
                         Opomba = c.Opomba ?? ""
                     }).ToList();
-                    await _localDb.SaveNarociloPostavkeAsync(narociloId, narociloPostavke);
+                    await _localDb.SaveNarociloPostavkeAsync(narociloLocalId, narociloPostavke);
                 }
                 // ═══════════════════════════════════════════════════
                 // 2) Shrani PosRačun v **local SQLite** (offline-first)
