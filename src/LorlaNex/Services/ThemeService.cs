@@ -1204,21 +1204,21 @@ public static class ThemeService
     {
         if (CurrentTheme == null) CurrentTheme = AllThemes[0];
 
-        var resources = Application.Current;
-        if (resources == null) return;
+        var app = Application.Current;
+        if (app == null) return;
 
-        resources.Resources["BgDark"] = Color.FromArgb(CurrentTheme.BgMain);
-        resources.Resources["BgPanel"] = Color.FromArgb(CurrentTheme.BgPanel);    // Paneli
-        resources.Resources["Accent"] = Color.FromArgb(CurrentTheme.BgAccent);
-        resources.Resources["BgLight"] = Color.FromArgb(CurrentTheme.BgLight);
+        app.Resources["BgDark"] = Color.FromArgb(CurrentTheme.BgMain);
+        app.Resources["BgPanel"] = Color.FromArgb(CurrentTheme.BgPanel);    // Paneli
+        app.Resources["Accent"] = Color.FromArgb(CurrentTheme.BgAccent);
+        app.Resources["BgLight"] = Color.FromArgb(CurrentTheme.BgLight);
 
-        resources.Resources["Green"] = Color.FromArgb(CurrentTheme.Green);
-        resources.Resources["Red"] = Color.FromArgb(CurrentTheme.Red);
-        resources.Resources["Blue"] = Color.FromArgb(CurrentTheme.Blue);
-        resources.Resources["Orange"] = Color.FromArgb(CurrentTheme.Orange);
-        resources.Resources["Gold"] = Color.FromArgb(CurrentTheme.Gold);
-        resources.Resources["White"] = Color.FromArgb(CurrentTheme.TextColor);   // Besedilo glavno
-        resources.Resources["TextGray"] = Color.FromArgb(CurrentTheme.TextGray); // Besedilo sekundarno
+        app.Resources["Green"] = Color.FromArgb(CurrentTheme.Green);
+        app.Resources["Red"] = Color.FromArgb(CurrentTheme.Red);
+        app.Resources["Blue"] = Color.FromArgb(CurrentTheme.Blue);
+        app.Resources["Orange"] = Color.FromArgb(CurrentTheme.Orange);
+        app.Resources["Gold"] = Color.FromArgb(CurrentTheme.Gold);
+        app.Resources["White"] = Color.FromArgb(CurrentTheme.TextColor);   // Besedilo glavno
+        app.Resources["TextGray"] = Color.FromArgb(CurrentTheme.TextGray); // Besedilo sekundarno
 
         OnThemeChanged?.Invoke();
     }
