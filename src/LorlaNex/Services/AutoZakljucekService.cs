@@ -138,8 +138,6 @@ public class AutoZakljucekService : IDisposable
             var skupajDDV = ddvRazcleni.Sum(x => x.Ddv);
             var skupajBruto = ddvRazcleni.Sum(x => x.Skupaj);
 
-            var neto = skupajOsnova;
-
             var placiloVseh = new List<PosRacunPlaciloLokalno>();
             foreach (var r in aktivni)
             {
@@ -206,7 +204,7 @@ public class AutoZakljucekService : IDisposable
                 RacunOdID = prvi.LocalID,
                 RacunDoID = zadnji.LocalID,
                 SkupniPrometBruto = bruto,
-                SkupniPrometNeto = neto,
+                SkupniPrometNeto = skupajOsnova,
                 SkupniDDV = skupajDDV,
                 SkupniPopust = popust,
                 SteviloRacunov = aktivni.Count,
@@ -216,9 +214,9 @@ public class AutoZakljucekService : IDisposable
                 JeAvtomatsko = true
             };
 
-            var lid = await _localDb.SaveZakljucekAsync(z);
+            var zakljucekLocalId = await _localDb.SaveZakljucekAsync(z);
 
-            await _localDb.SaveZakljucekDDVAsync(lid, new ZakljucekDDVSpecLokalno
+            await _localDb.SaveZakljucekDDVAsync(zakljucekLocalId, new ZakljucekDDVSpecLokalno
             {
                 Osnova22 = osnova22,
                 DDV22 = ddv22,
@@ -231,8 +229,8 @@ public class AutoZakljucekService : IDisposable
                 SkupajBruto = skupajBruto
             });
 
-            await _localDb.SaveZakljucekNacinePlacilAsync(lid, nacini);
-            await _localDb.SaveZakljucekNatakarjeAsync(lid, natakarji);
+            await _localDb.SaveZakljucekNacinePlacilAsync(zakljucekLocalId, nacini);
+            await _localDb.SaveZakljucekNatakarjeAsync(zakljucekLocalId, natakarji);
 
             OnZakljucekCreated?.Invoke(this, z);
         }
