@@ -223,8 +223,7 @@ public static class RawPrintTransport
 
                 for (var channel = 2; channel <= 3; channel++)
                 {
-                    var fallbackSocket = CreateRfcommChannelSocket(device, channel);
-                    if (TrySend(fallbackSocket, data, $"Bluetooth RFCOMM kanal {channel}"))
+                    if (TrySend(CreateRfcommChannelSocket(device, channel), data, $"Bluetooth RFCOMM kanal {channel}"))
                     {
                         return true;
                     }
