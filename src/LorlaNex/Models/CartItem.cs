@@ -27,8 +27,8 @@ public class CartItem
         {
             var cena = Artikel?.ProdajnaCena ?? Cena;
             var osnova = Kolicina * cena;
-            var znesFPopust = Popust > 0 ? Popust : osnova * (PopustProcent / 100m);
-            return osnova - znesFPopust;
+            var znesekPopusta = Popust > 0 ? Popust : osnova * (PopustProcent / 100m);
+            return osnova - znesekPopusta;
         }
     }
 
